@@ -26,6 +26,19 @@ namespace DevExpressGridCRUD
             /// When not null, this is put into new rows through InitNewRow.
             /// </summary>
             public object NewRecordValue { get; set; }
+            /// <summary>
+            /// For a cascaded lookup: the column whose value filters this list, and the field of
+            /// this list's SQL that holds the parent key.
+            /// </summary>
+            public string ParentColumn { get; set; }
+            public string ParentKeyField { get; set; }
+            public bool UseSearchDialog { get; set; }
+            public string Caption { get; set; }
+            public bool AllowNullValue { get; set; } = true;
+            public System.Func<string, bool> CustomValidator { get; set; }
+            public string ValidationMessage { get; set; }
+            public string ValueMember { get; set; }
+            public string DisplayMember { get; set; }
 
         }
     }

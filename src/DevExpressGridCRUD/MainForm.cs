@@ -244,6 +244,30 @@ namespace DevExpressGridCRUD
             // The panel is resized to end 20px below the schema grid, so with Top 230 and Height
             // 300 it comes out at 550.
             connectionPanel.Height = schemaGridControl.Top + schemaGridControl.Height + 20; // base height + extra space
+
+            // Filter-row editor mappings: field name, editor type and its SQL or "id=name" source
+            var lblEditors = new Label() { Left = 10, Top = connectionPanel.Height, Width = 150, Text = "Filter Row Editor:" };
+            connectionPanel.Controls.Add(lblEditors);
+
+            txtEditorFieldName = new TextBox() { Left = 170, Top = lblEditors.Top, Width = 200 };
+            connectionPanel.Controls.Add(txtEditorFieldName);
+
+            cmbEditorType = new ComboBoxEdit() { Left = 380, Top = lblEditors.Top, Width = 120 };
+            cmbEditorType.Properties.TextEditStyle = TextEditStyles.DisableTextEditor;
+            cmbEditorType.Properties.Items.AddRange(new string[] { "Lookup", "ComboBox" });
+            connectionPanel.Controls.Add(cmbEditorType);
+
+            txtEditorSource = new TextBox() { Left = 510, Top = lblEditors.Top, Width = 460 };
+            connectionPanel.Controls.Add(txtEditorSource);
+
+            btnAddEditor = new Button() { Left = 990, Top = lblEditors.Top, Width = 200, Height = 30, Text = "Add Editor" };
+            btnAddEditor.Click += BtnAddEditor_Click;
+            connectionPanel.Controls.Add(btnAddEditor);
+
+            lstEditors = new ListBox() { Left = 170, Top = lblEditors.Top + 40, Width = 800, Height = 80 };
+            connectionPanel.Controls.Add(lstEditors);
+
+            connectionPanel.Height = lstEditors.Top + lstEditors.Height + 20;
         }
         /// <summary>
         /// This opens a connection once to check the connection string before the UI switches

@@ -10,12 +10,16 @@ namespace DevExpressGridCRUD
         /// clipboard and common dialogs.
         /// </summary>
         [STAThread]
-        static void Main()
+        static void Main(string[] args)
         {
             Application.EnableVisualStyles();
             // This must run before any window is created, or it throws.
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new TestUltimateGridForm());
+            // The argument MainForm opens the schema-driven screen instead of the test form.
+            if (args.Length > 0 && args[0] == "MainForm")
+                Application.Run(new MainForm());
+            else
+                Application.Run(new TestUltimateGridForm());
         }
     }
 }

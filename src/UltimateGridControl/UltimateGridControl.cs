@@ -9,6 +9,7 @@ using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 using DevExpressGridCRUD;
+using static DevExpressGridCRUD.MainForm;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -430,6 +431,7 @@ namespace UltimateGridControl
             gridView1.MouseDown += GridView1_MouseDown;
             gridView1.DoubleClick += GridView1_DoubleClick;
             gridView1.MouseUp += GridView1_MouseUp;
+            gridView1.MouseMove += GridView1_MouseMove;
             gridView1.ValidatingEditor += GridView1_ValidatingEditor;
             gridView1.ShowingEditor += GridView1_ShowingEditor;
             gridView1.CellValueChanged += GridView1_CellValueChanged;
@@ -2335,7 +2337,12 @@ namespace UltimateGridControl
                     // This rebuilds sql from baseQuery, discarding the AND/ORDER BY text added
                     // above. The filter is applied as a fresh WHERE on the derived table, and the
                     // order always comes from SortField, not from the sort argument.
-                    sql = $@"SELECT TOP {PageSize} * FROM (" +
+                    // The middle query takes this page's rows from the end of the inner one in
+                    // reverse order (fewer on a partial last page), and the outer one restores
+                    // the SortField order.
+                    string reverseSort = SortField.EndsWith(" DESC", StringComparison.OrdinalIgnoreCase) ? SortField.Substring(0, SortField.Length - 5) + " ASC"
+                        : (SortField.EndsWith(" ASC", StringComparison.OrdinalIgnoreCase) ? SortField.Substring(0, SortField.Length - 4) : SortField) + " DESC";
+                    sql = $@"SELECT * FROM (SELECT TOP {Math.Max(1, Math.Min(PageSize, totalRows - skip))} * FROM (" +
                           $"SELECT TOP {skip + PageSize} * FROM ({baseQuery}) AS BaseQ";
 
                     if (!string.IsNullOrEmpty(filter))
@@ -2343,7 +2350,7 @@ namespace UltimateGridControl
 
                     // Both inner and outer ORDER BY use SortField, so SortField must be a valid
                     // non-empty order expression on Access.
-                    sql += $" ORDER BY {SortField}) AS InnerQ ORDER BY {SortField}";
+                    sql += $" ORDER BY {SortField}) AS InnerQ ORDER BY {reverseSort}) AS OuterQ ORDER BY {SortField}";
                 }
                 else
                 {
