@@ -232,7 +232,18 @@ namespace DevExpress.XtraEditors
         public BaseControl()
         {
             LookAndFeel.StyleChanged += (s, e) => OnLookAndFeelChanged();
-            UserLookAndFeel.Default.StyleChanged += (s, e) => { if (LookAndFeel.UseDefaultLookAndFeel) OnLookAndFeelChanged(); };
+            UserLookAndFeel.Default.StyleChanged += DefaultStyleChanged;
+        }
+
+        private void DefaultStyleChanged(object sender, EventArgs e)
+        {
+            if (LookAndFeel.UseDefaultLookAndFeel && !IsDisposed) OnLookAndFeelChanged();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            UserLookAndFeel.Default.StyleChanged -= DefaultStyleChanged;
+            base.Dispose(disposing);
         }
 
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel();

@@ -90,6 +90,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             if (item == null || item.ReadOnly) return;
             ScrollIntoView(handle, column);
             Rectangle bounds = GetCellBounds(handle, column);
+            Console.WriteLine("DBG show " + handle + " " + column.FieldName + " " + bounds + " " + item);
             if (bounds.IsEmpty) return;
 
             BaseEdit editor = item.CreateEditor();

@@ -248,7 +248,7 @@ namespace DevExpress.XtraPrinting
                 x = left;
                 for (int i = 0; i < widths.Length; i++)
                 {
-                    cell(Fit(Rows[r][i], false, widths[i] - 4, measure), false, x, top + (r - first + 1) * rowHeight, widths[i], rowHeight);
+                    cell(Fit(Rows[r][i].Replace("\r\n", " ").Replace('\n', ' '), false, widths[i] - 4, measure), false, x, top + (r - first + 1) * rowHeight, widths[i], rowHeight);
                     x += widths[i];
                 }
             }

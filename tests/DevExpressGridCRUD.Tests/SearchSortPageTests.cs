@@ -1,0 +1,157 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using DevExpress.XtraGrid;
+using Xunit;
+using Grid = UltimateGridControl.UltimateGridControl;
+
+namespace DevExpressGridCRUD.Tests
+{
+    /// <summary>Jobs 5, 6, 7 and 16: the search row, header sorting, paging and the SQL Server branch.</summary>
+    public class SearchSortPageTests
+    {
+        /// <summary>Types a value into a filter-row cell as the user does and presses Enter in its editor.</summary>
+        internal static void FilterAndEnter(Grid grid, string field, object value)
+        {
+            var view = grid.GridView;
+            view.FocusedRowHandle = GridControl.AutoFilterRowHandle;
+            view.FocusedColumn = view.Columns[field];
+            view.ShowEditor();
+            Ui.Pump(() => view.ActiveEditor != null);
+            view.ActiveEditor.IsModified = true;
+            view.ActiveEditor.EditValue = value;
+            Ui.Call(view.ActiveEditor, "OnKeyDown", new KeyEventArgs(Keys.Enter));
+        }
+
+        internal static Control DataGrid(Grid grid) => grid.GridControl.Controls.OfType<DataGridView>().Single();
+
+        private static void ClickHeader(Grid grid, string field)
+        {
+            var bounds = grid.GridView.GetViewInfo().ColumnsInfo[grid.GridView.Columns[field]].Bounds;
+            var point = new Point(bounds.Left + bounds.Width / 2, bounds.Top + bounds.Height / 2);
+            Ui.Call(DataGrid(grid), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0));
+            Ui.Call(DataGrid(grid), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0));
+        }
+
+        private static string Ids(Grid grid, string field)
+        {
+            return string.Join(",", Enumerable.Range(0, grid.GridView.RowCount).Select(i => grid.GridView.GetRowCellValue(i, field)));
+        }
+
+        [Fact]
+        public void FilterRowWithEnterReloadsMatchingRowsAndCleanFilterRowEmptiesIt()
+        {
+            using (new MessageBoxes())
+            {
+                var (form, master, detail) = StartAndBrowseTests.OpenTestForm();
+                using (form)
+                {
+                    var all = Ui.Query("goldenbase.mdb", "SELECT pol_id FROM pooltable WHERE pol_id > 0");
+                    var matching = Ui.Query("goldenbase.mdb", "SELECT pol_id FROM pooltable WHERE pol_mobile LIKE '6944%'");
+                    FilterAndEnter(master, "pol_mobile", "6944");
+                    Ui.Pump(() => master.GridView.RowCount == matching.Count);
+                    Assert.Equal($"Page 1 of 1 ({matching.Count} rows)", StartAndBrowseTests.PageLabel(master));
+                    Assert.StartsWith("6944", master.GridView.GetRowCellValue(0, "pol_mobile").ToString());
+
+                    master.ClearSearchRow();
+                    Assert.Null(master.GridView.ActiveFilterCriteria);
+                    Ui.Run(() => master.RefreshGridAsync());
+                    Assert.Equal(all.Count, master.GridView.RowCount);
+                }
+            }
+        }
+
+        [Fact]
+        public void HeaderClickSortsAscendingThenDescending()
+        {
+            using (new MessageBoxes())
+            {
+                var (form, master, detail) = StartAndBrowseTests.OpenTestForm();
+                using (form)
+                {
+                    var mobiles = Ui.Query("goldenbase.mdb", "SELECT pol_mobile FROM pooltable WHERE pol_id > 0").Select(r => r[0].ToString()).ToList();
+                    ClickHeader(master, "pol_mobile");
+                    Ui.Pump(() => master.SortField == "pol_mobile ASC" && Ids(master, "pol_mobile") == string.Join(",", mobiles.OrderBy(m => m, StringComparer.Ordinal)));
+                    ClickHeader(master, "pol_mobile");
+                    Ui.Pump(() => master.SortField == "pol_mobile DESC" && Ids(master, "pol_mobile") == string.Join(",", mobiles.OrderByDescending(m => m, StringComparer.Ordinal)));
+                }
+            }
+        }
+
+        [Fact]
+        public void PagesHoldTheirOwnRows()
+        {
+            using (new MessageBoxes())
+            {
+                var (form, master, detail) = StartAndBrowseTests.OpenTestForm();
+                using (form)
+                {
+                    int existing = Ui.Query("goldenbase.mdb", "SELECT pol_id FROM pooltable").Count;
+                    for (int i = existing; i < 120; i++)
+                        Ui.Query("goldenbase.mdb", $"INSERT INTO pooltable (pol_mobile, pol_afm) VALUES ('69000{i:00000}', '123456783')");
+                    var ids = Ui.Query("goldenbase.mdb", "SELECT pol_id FROM pooltable ORDER BY pol_id").Select(r => r[0].ToString()).ToList();
+                    Ui.Run(() => master.RefreshGridAsync());
+                    Assert.Equal("Page 1 of 3 (120 rows)", StartAndBrowseTests.PageLabel(master));
+
+                    var next = Ui.Find<ToolStrip>(master).SelectMany(t => t.Items.OfType<ToolStripButton>()).First(b => b.ToolTipText == "Next");
+                    next.PerformClick();
+                    Ui.Pump(() => StartAndBrowseTests.PageLabel(master).StartsWith("Page 2"));
+                    Assert.Equal(string.Join(",", ids.Skip(50).Take(50)), Ids(master, "pol_id"));
+
+                    next.PerformClick();
+                    Ui.Pump(() => StartAndBrowseTests.PageLabel(master).StartsWith("Page 3"));
+                    Assert.Equal(string.Join(",", ids.Skip(100)), Ids(master, "pol_id"));
+                    Ui.Pump(() => detail.StrWhereClause.EndsWith(" " + ids[100]));
+                }
+            }
+        }
+
+        [Fact]
+        public void FilterTextKeepsQuotedLiteralsAndTurnsBitsIntoNumbers()
+        {
+            using (new MessageBoxes())
+            using (var host = new Form())
+            {
+                var grid = new Grid { Dock = DockStyle.Fill };
+                host.Controls.Add(grid);
+                Ui.Show(host);
+                Ui.FreshDatabases();
+                grid.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + System.IO.Path.Combine(Ui.BaseDir, "goldenbase.mdb") + ";";
+                grid.AddColumn("pos_id", "pos_id", "Number", null, false, true);
+                grid.AddColumn("pos_name", "pos_name", "Text");
+                grid.AddColumn("pos_show_positive", "pos_show_positive", "Bit");
+                Ui.Run(() => grid.ConnectAndLoadAsync(grid.ConnectionString, "poolstatus", "pos_id"));
+
+                grid.GridView.SetRowCellValue(GridControl.AutoFilterRowHandle, "pos_show_positive", true);
+                grid.GridView.SetRowCellValue(GridControl.AutoFilterRowHandle, "pos_name", "a = True's");
+                string filter = (string)Ui.Call(grid, "GetCurrentFilter");
+                Assert.Contains("[pos_show_positive] = 1", filter);
+                Assert.Contains("LIKE 'a = True''s%'", filter);
+            }
+        }
+
+        [Fact]
+        public void SqlServerBranchFiltersADayAndPagesWithOffset()
+        {
+            using (new MessageBoxes())
+            using (var host = new Form())
+            {
+                var grid = new Grid { Dock = DockStyle.Fill };
+                host.Controls.Add(grid);
+                Ui.Show(host);
+                Ui.FreshDatabases();
+                grid.ConnectionString = "Server=localhost;Database=goldenbase;User Id=sa;Password=x;";
+                grid.AddColumn("phi_id", "phi_id", "Number", null, false, true);
+                grid.AddColumn("phi_pooltable_id", "phi_pooltable_id", "Number");
+                grid.AddColumn("phi_date", "phi_date", "Date");
+                Ui.Run(() => grid.ConnectAndLoadAsync(grid.ConnectionString, "pooltablehistory", "phi_id"));
+                var day = Ui.Query("goldenbase.mdf", "SELECT phi_id FROM pooltablehistory WHERE phi_date LIKE '2024-03-25%' ORDER BY phi_id");
+
+                grid.GridView.SetRowCellValue(GridControl.AutoFilterRowHandle, "phi_date", new DateTime(2024, 3, 25));
+                Ui.Run(() => grid.RefreshGridAsync());
+                Assert.Equal(string.Join(",", day.Select(r => r[0])), Ids(grid, "phi_id"));
+            }
+        }
+    }
+}
