@@ -493,6 +493,8 @@ namespace UltimateGridControl
                 }
 
                 AfterRowChange?.Invoke(this, new RowChangedEventArgs(handle, keyValue ?? -1, previousRowHandle));
+                // Set after the handlers, so a handler that moves back to the previous row is not reported again.
+                previousRowHandle = gridView1.FocusedRowHandle;
             }
         }
 
@@ -1024,8 +1026,6 @@ namespace UltimateGridControl
             // previousRowHandle suppresses re-reporting the same row. SaveData resets it to
             // int.MinValue so the next change always passes.
             if (e.FocusedRowHandle == previousRowHandle) return;
-
-            previousRowHandle = e.FocusedRowHandle;
 
             suppressNextEditorPopup = true;
 

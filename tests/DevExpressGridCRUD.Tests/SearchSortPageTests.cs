@@ -28,13 +28,10 @@ namespace DevExpressGridCRUD.Tests
 
         private static void ClickHeader(Grid grid, string field)
         {
-            var bounds = grid.GridView.GetViewInfo().ColumnsInfo[grid.GridView.Columns[field]].Bounds;
-            var point = new Point(bounds.Left + bounds.Width / 2, bounds.Top + bounds.Height / 2);
-            Ui.Call(DataGrid(grid), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0));
-            Ui.Call(DataGrid(grid), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0));
+            Ui.Click(DataGrid(grid), grid.GridView.GetViewInfo().ColumnsInfo[grid.GridView.Columns[field]].Bounds);
         }
 
-        private static string Ids(Grid grid, string field)
+        internal static string Ids(Grid grid, string field)
         {
             return string.Join(",", Enumerable.Range(0, grid.GridView.RowCount).Select(i => grid.GridView.GetRowCellValue(i, field)));
         }

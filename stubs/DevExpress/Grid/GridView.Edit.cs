@@ -127,14 +127,16 @@ namespace DevExpress.XtraGrid.Views.Grid
             string error = e.Valid ? null : string.IsNullOrEmpty(e.ErrorText) ? "Invalid value." : e.ErrorText;
             if (error == null)
             {
+                // Not modified any more before the cell changes: CellValueChanged handlers may post again.
+                editor.IsModified = false;
                 try
                 {
                     if (editHandle == GridControl.NewItemRowHandle) AddNewRow(editColumn, e.Value);
                     else SetCellValue(editHandle, editColumn, editColumn.FieldName, e.Value);
-                    editor.IsModified = false;
                 }
                 catch (Exception ex)
                 {
+                    editor.IsModified = true;
                     error = ex.Message;
                 }
             }

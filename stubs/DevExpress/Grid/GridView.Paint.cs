@@ -103,7 +103,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             }
             else if (!filterRow && selected.Contains(rowHandle))
                 Overlay(a, Appearance.SelectedRow, Blend(skin.AccentColor, skin.BackColor, 0.5f));
-            else if (rowHandle == hotHandle && OptionsSelection.EnableAppearanceHotTrackedRow == DefaultBoolean.True)
+            else if (!filterRow && rowHandle == hotHandle && OptionsSelection.EnableAppearanceHotTrackedRow == DefaultBoolean.True)
                 Overlay(a, Appearance.HotTrackedRow, Color.Empty);
             if (focused && column != null && rowHandle == focusedHandle && column == focusedColumn && OptionsSelection.EnableAppearanceFocusedCell)
                 Overlay(a, Appearance.FocusedCell, Color.Empty);

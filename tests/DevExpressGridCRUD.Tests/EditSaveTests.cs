@@ -1,0 +1,185 @@
+using System;
+using System.Data;
+using System.Linq;
+using System.Windows.Forms;
+using DevExpress.XtraEditors;
+using UltimateGridControl;
+using Xunit;
+using Grid = UltimateGridControl.UltimateGridControl;
+
+namespace DevExpressGridCRUD.Tests
+{
+    /// <summary>Jobs 2, 3, 4, 8 and 15: editing, validation, saving, deleting, the status picker and HTML editing.</summary>
+    public class EditSaveTests
+    {
+        internal static void Press(Grid grid, string toolTip)
+        {
+            Ui.Find<ToolStrip>(grid).SelectMany(t => t.Items.OfType<ToolStripButton>()).First(b => b.ToolTipText == toolTip).PerformClick();
+        }
+
+        private static void ClickCell(Grid grid, int rowHandle, string field)
+        {
+            var cell = grid.GridView.GetViewInfo().GetGridCellInfo(rowHandle, grid.GridView.Columns[field]);
+            Ui.Click(SearchSortPageTests.DataGrid(grid), cell.Bounds);
+        }
+
+        [Fact]
+        public void NewDetailRowIsSavedWithItsNewId()
+        {
+            using (var boxes = new MessageBoxes())
+            {
+                var (form, master, detail) = StartAndBrowseTests.OpenTestForm();
+                using (form)
+                {
+                    object masterKey = master.GridView.GetRowCellValue(0, "pol_id");
+                    int created = 0;
+                    detail.RowCreated += (s, id) => created = id;
+
+                    Press(detail, "Add");
+                    int handle = detail.GridView.FocusedRowHandle;
+                    Assert.Equal(masterKey.ToString(), detail.GridView.GetRowCellValue(handle, "phi_pooltable_id").ToString());
+                    Ui.Pump(() => detail.GridView.ActiveEditor != null);
+                    detail.GridView.CloseEditor();
+                    detail.GridView.SetRowCellValue(handle, "phi_comments", "Νέα εγγραφή");
+                    Press(detail, "Save");
+
+                    Ui.Pump(() => created > 0);
+                    Assert.Contains("Changes saved!", boxes.Texts);
+                    Assert.Equal(created.ToString(), detail.GridView.GetRowCellValue(handle, "phi_id").ToString());
+                    var stored = Ui.Query("goldenbase.mdb", "SELECT phi_pooltable_id, phi_comments FROM pooltablehistory WHERE phi_id = " + created).Single();
+                    Assert.Equal(masterKey.ToString(), stored[0].ToString());
+                    Assert.Equal("Νέα εγγραφή", stored[1]);
+                }
+            }
+        }
+
+        [Fact]
+        public void InvalidMobileAndAfmBlockTheSaveAndAreNamed()
+        {
+            using (var boxes = new MessageBoxes())
+            {
+                var (form, master, detail) = StartAndBrowseTests.OpenTestForm();
+                using (form)
+                {
+                    object key = master.GridView.GetRowCellValue(0, "pol_id");
+                    master.GridView.SetRowCellValue(0, "pol_mobile", "0123456789");
+                    master.GridView.SetRowCellValue(0, "pol_afm", "123456784");
+                    Press(master, "Save");
+
+                    string message = boxes.Texts.Single();
+                    Assert.Contains("Το κινητό πρέπει να είναι 10 ψηφία", message);
+                    Assert.Contains("Το ΑΦΜ δεν είναι έγκυρο", message);
+                    Assert.NotEqual("0123456789", Ui.Query("goldenbase.mdb", "SELECT pol_mobile FROM pooltable WHERE pol_id = " + key).Single()[0]);
+                    Assert.True(master.HasPendingChanges());
+                }
+            }
+        }
+
+        [Fact]
+        public void DeletedRowIsRemovedOnSave()
+        {
+            using (var boxes = new MessageBoxes())
+            {
+                var (form, master, detail) = StartAndBrowseTests.OpenTestForm();
+                using (form)
+                {
+                    int rows = master.GridView.RowCount;
+                    object key = master.GridView.GetRowCellValue(1, "pol_id");
+                    int deleted = 0;
+                    master.RowDeleted += (s, id) => deleted = id;
+                    master.GridView.FocusedRowHandle = 1;
+                    Press(master, "Delete");
+                    Assert.Equal(rows - 1, master.GridView.RowCount);
+                    Press(master, "Save");
+
+                    Ui.Pump(() => deleted > 0);
+                    Assert.Equal(key.ToString(), deleted.ToString());
+                    Assert.Empty(Ui.Query("goldenbase.mdb", "SELECT pol_id FROM pooltable WHERE pol_id = " + key));
+                }
+            }
+        }
+
+        [Fact]
+        public void UnsavedDetailEditsAreAskedAboutAndCancelKeepsTheMasterRow()
+        {
+            using (var boxes = new MessageBoxes("Cancel"))
+            {
+                var (form, master, detail) = StartAndBrowseTests.OpenTestForm();
+                using (form)
+                {
+                    detail.GridView.SetRowCellValue(0, "phi_comments", "αλλαγή");
+                    master.GridView.FocusedRowHandle = 1;
+                    Ui.Pump(() => boxes.Texts.Count == 1 && master.GridView.FocusedRowHandle == 0);
+                    Assert.Contains("unsaved changes in the detail grid", boxes.Texts[0]);
+                    Assert.True(detail.HasPendingChanges());
+                }
+            }
+        }
+
+        [Fact]
+        public void StatusPickerPutsTheChosenIdInTheCellAndTheLinkTable()
+        {
+            using (new MessageBoxes())
+            {
+                var (form, master, detail) = StartAndBrowseTests.OpenTestForm();
+                using (form)
+                using (Ui.WhenShown<LookUpEditForm>(picker =>
+                {
+                    var grid = Ui.Find<Grid>(picker).Single();
+                    grid.GridView.FocusedRowHandle = Enumerable.Range(0, grid.GridView.RowCount).First(i => grid.GridView.GetRowCellValue(i, "pos_id").ToString() == "5");
+                    Ui.Find<Button>(picker).First(b => b.Text == "Select").PerformClick();
+                }))
+                {
+                    object key = master.GridView.GetRowCellValue(0, "pol_id");
+                    ClickCell(master, 0, "pol_sector2");
+                    Ui.Pump(() => Ui.Query("goldenbase.mdb", $"SELECT 1 FROM Lookup_pooltable_status WHERE LPS_POOLTABLE_ID = {key} AND LPS_STATUS_ID = 5").Count == 1
+                        && master.GridView.GetRowCellDisplayText(0, "pol_sector2") == "Αρνητικό");
+                    Assert.Equal("5", master.GridView.GetRowCellValue(0, "pol_sector2").ToString());
+                }
+            }
+        }
+
+        [Fact]
+        public void ChoosingAProjectClearsAndNarrowsTheSublist()
+        {
+            using (new MessageBoxes())
+            {
+                var (form, master, detail) = StartAndBrowseTests.OpenTestForm();
+                using (form)
+                {
+                    var view = master.GridView;
+                    view.FocusedColumn = view.Columns["pol_sector"];
+                    view.ShowEditor();
+                    Ui.Pump(() => view.ActiveEditor is LookUpEdit);
+                    view.ActiveEditor.IsModified = true;
+                    view.ActiveEditor.EditValue = 2;
+                    view.CloseEditor();
+                    Assert.Equal(DBNull.Value, view.GetRowCellValue(view.FocusedRowHandle, "pol_sublist"));
+
+                    view.FocusedColumn = view.Columns["pol_sublist"];
+                    view.ShowEditor();
+                    Ui.Pump(() => view.ActiveEditor is LookUpEdit);
+                    var list = (DataTable)((LookUpEdit)view.ActiveEditor).Properties.DataSource;
+                    Assert.Equal(2, list.Rows.Count);
+                    Assert.All(list.Rows.Cast<DataRow>(), r => Assert.Equal("2", r["psl_project_id"].ToString()));
+                    view.CloseEditor();
+                }
+            }
+        }
+
+        [Fact]
+        public void HtmlDialogReturnsTheEditedMarkup()
+        {
+            using (var dialog = new HtmlEditForm("<p>old</p>"))
+            {
+                Ui.Show(dialog);
+                var box = Ui.Find<TextBox>(dialog).Single();
+                Ui.Pump(() => box.Text == "<p>old</p>");
+                box.Text = "<p>new</p>";
+                Ui.Find<Button>(dialog).Single(b => b.Text == "Save").PerformClick();
+                Ui.Pump(() => dialog.DialogResult == DialogResult.OK);
+                Assert.Equal("<p>new</p>", dialog.HtmlContent);
+            }
+        }
+    }
+}
