@@ -1,7 +1,6 @@
 // Stand-in for the WebView2 browser control (Microsoft.Web.WebView2.WinForms / .Core), written from
 // what src/ calls: the page's markup is shown in an editable multi-line text box.
 using System;
-using System.Drawing;
 using System.Text.Json;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -18,8 +17,7 @@ namespace Microsoft.Web.WebView2.WinForms
             AcceptsReturn = true,
             AcceptsTab = true,
             ScrollBars = ScrollBars.Both,
-            WordWrap = false,
-            Font = new Font(FontFamily.GenericMonospace, 10)
+            WordWrap = false
         };
         private readonly TaskCompletionSource<bool> ready = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
 
@@ -47,7 +45,9 @@ namespace Microsoft.Web.WebView2.WinForms
         protected override void OnHandleCreated(EventArgs e)
         {
             base.OnHandleCreated(e);
-            Ready();
+            // Completed from the message loop, once the whole form has its window: a continuation
+            // that calls the form's Invoke then really runs on the UI thread.
+            BeginInvoke(new Action(Ready));
         }
 
         private void Ready()
@@ -73,6 +73,11 @@ namespace Microsoft.Web.WebView2.Core
         /// <summary>Loads the markup into the editable text box.</summary>
         public void NavigateToString(string htmlContent)
         {
+            if (box.InvokeRequired)
+            {
+                box.Invoke(new Action(() => NavigateToString(htmlContent)));
+                return;
+            }
             htmlContent = htmlContent ?? "";
             unixLines = !htmlContent.Contains("\r\n");
             box.Text = htmlContent.Replace("\r\n", "\n").Replace("\n", Environment.NewLine);

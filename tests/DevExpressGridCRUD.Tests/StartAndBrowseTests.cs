@@ -8,9 +8,9 @@ namespace DevExpressGridCRUD.Tests
     /// <summary>Jobs 1 and 2: start and load, master/detail browsing, and the AFM rule.</summary>
     public class StartAndBrowseTests
     {
-        internal static (TestUltimateGridForm form, Grid master, Grid detail) OpenTestForm()
+        internal static (TestUltimateGridForm form, Grid master, Grid detail) OpenTestForm(bool freshDatabases = true)
         {
-            Ui.FreshDatabases();
+            if (freshDatabases) Ui.FreshDatabases();
             var form = new TestUltimateGridForm();
             Ui.Show(form);
             Grid master = null, detail = null;

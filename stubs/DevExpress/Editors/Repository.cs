@@ -351,7 +351,29 @@ namespace DevExpress.XtraEditors.Repository
 
         public event CloseUpEventHandler CloseUp;
 
-        public override BaseEdit CreateEditor() => new LookUpEdit(this);
+        /// <summary>
+        /// The editor gets its own copy of these settings: src/ narrows a cascaded list through the
+        /// open editor's Properties, which must not change what the column's other cells show.
+        /// The copy's events are raised on this item too.
+        /// </summary>
+        public override BaseEdit CreateEditor()
+        {
+            var copy = new RepositoryItemLookUpEdit
+            {
+                dataSource = dataSource, displayMember = displayMember, valueMember = valueMember, nullText = nullText,
+                Name = Name, ReadOnly = ReadOnly, AutoHeight = AutoHeight, TextEditStyle = TextEditStyle, SearchMode = SearchMode,
+                AutoSearchColumnIndex = AutoSearchColumnIndex, BestFitMode = BestFitMode, ShowFooter = ShowFooter, ShowHeader = ShowHeader
+            };
+            copy.Columns.AddRange(Columns);
+            copy.Appearance.Font = Appearance.Font;
+            copy.Appearance.BackColor = Appearance.BackColor;
+            copy.Appearance.ForeColor = Appearance.ForeColor;
+            copy.AppearanceDropDown.Font = AppearanceDropDown.Font;
+            copy.CloseUp += (s, e) => RaiseCloseUp(s, e);
+            copy.KeyDown += (s, e) => RaiseKeyDown(s, e);
+            copy.EditValueChanged += (s, e) => RaiseEditValueChanged(s, e);
+            return new LookUpEdit(copy);
+        }
 
         public override string GetDisplayText(object value)
         {

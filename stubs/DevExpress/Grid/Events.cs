@@ -20,7 +20,7 @@ namespace DevExpress.XtraGrid
 
 namespace DevExpress.XtraGrid.Views.Base
 {
-    public enum ShowButtonModeEnum { Default, ShowAlways, ShowForFocusedRow, ShowForFocusedCell, ShowOnlyInEditor }
+    public enum ShowButtonModeEnum { Default, ShowAlways }
 
     /// <summary>A cell of the view: a row handle and a column.</summary>
     public class GridCell
@@ -85,7 +85,7 @@ namespace DevExpress.XtraGrid.Views.Base
     public class RowFilterEventArgs : EventArgs
     {
         public RowFilterEventArgs(int listSourceRow) { ListSourceRow = listSourceRow; }
-        public int ListSourceRow { get; }
+        internal int ListSourceRow { get; }
         public bool Visible { get; set; }
         public bool Handled { get; set; }
     }
@@ -102,7 +102,7 @@ namespace DevExpress.XtraGrid.Views.Base
             DisplayText = displayText;
         }
 
-        public int RowHandle { get; }
+        internal int RowHandle { get; }
         public GridColumn Column { get; }
         public object Value { get; }
         public string DisplayText { get; set; }
@@ -126,7 +126,6 @@ namespace DevExpress.XtraGrid.Views.Base
             GridColumn column, object cellValue, string displayText, Action<RowCellCustomDrawEventArgs> defaultDraw)
         {
             Graphics = graphics;
-            Cache = new GraphicsCache(graphics);
             Bounds = bounds;
             Appearance = appearance;
             RowHandle = rowHandle;
@@ -137,13 +136,12 @@ namespace DevExpress.XtraGrid.Views.Base
         }
 
         public Graphics Graphics { get; }
-        public GraphicsCache Cache { get; }
         public Rectangle Bounds { get; }
         public AppearanceObject Appearance { get; }
         public int RowHandle { get; }
         public GridColumn Column { get; }
-        public object CellValue { get; }
-        public string DisplayText { get; set; }
+        internal object CellValue { get; }
+        internal string DisplayText { get; }
         public bool Handled { get; set; }
         internal bool Drawn { get; private set; }
 
@@ -161,7 +159,7 @@ namespace DevExpress.XtraGrid.Views.Grid
     using DevExpress.XtraGrid.Views.Base;
 
     public enum NewItemRowPosition { None, Top, Bottom }
-    public enum DrawFocusRectStyle { None, CellFocus, RowFocus, RowFullFocus }
+    public enum DrawFocusRectStyle { None, CellFocus, RowFocus }
 
     public class InitNewRowEventArgs : EventArgs
     {
@@ -191,18 +189,15 @@ namespace DevExpress.XtraGrid.Views.Grid
         internal ColumnHeaderCustomDrawEventArgs(Graphics graphics, GridColumnInfoArgs info, HeaderObjectPainter painter)
         {
             Graphics = graphics;
-            Cache = new GraphicsCache(graphics);
             Info = info;
             Painter = painter;
         }
 
         public Graphics Graphics { get; }
-        public GraphicsCache Cache { get; }
         public GridColumnInfoArgs Info { get; }
         public HeaderObjectPainter Painter { get; }
         public GridColumn Column => Info.Column;
         public Rectangle Bounds => Info.Bounds;
-        public AppearanceObject Appearance => Info.Appearance;
         public bool Handled { get; set; }
     }
 

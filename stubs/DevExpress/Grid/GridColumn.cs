@@ -11,7 +11,7 @@ using DevExpress.XtraGrid.Views.Grid;
 
 namespace DevExpress.XtraGrid.Columns
 {
-    public enum FixedStyle { None, Left, Right }
+    public enum FixedStyle { None, Left }
 
     public class OptionsColumn
     {
@@ -36,7 +36,7 @@ namespace DevExpress.XtraGrid.Columns
         }
 
         /// <summary>The view that owns this column, null while it belongs to none.</summary>
-        public GridView View { get; internal set; }
+        internal GridView View { get; set; }
 
         public string FieldName
         {
@@ -95,7 +95,7 @@ namespace DevExpress.XtraGrid.Columns
         public AppearanceObject AppearanceHeader { get; } = new AppearanceObject();
 
         /// <summary>The type of the values in the column's cells, object when unknown.</summary>
-        public Type ColumnType => View?.GetFieldType(fieldName) ?? typeof(object);
+        internal Type ColumnType => View?.GetFieldType(fieldName) ?? typeof(object);
 
         public override string ToString() => GetCaption();
     }
@@ -107,9 +107,7 @@ namespace DevExpress.XtraGrid.Columns
 
         internal GridColumnCollection(GridView view) { this.view = view; }
 
-        public int Count => items.Count;
-
-        public GridColumn this[int index] => items[index];
+        internal int Count => items.Count;
 
         /// <summary>The column bound to the field, or null when there is none.</summary>
         public GridColumn this[string fieldName] => ColumnByFieldName(fieldName);
@@ -121,8 +119,6 @@ namespace DevExpress.XtraGrid.Columns
                 ?? items.FirstOrDefault(c => string.Equals(c.FieldName, fieldName, StringComparison.OrdinalIgnoreCase));
         }
 
-        public GridColumn AddVisible(string fieldName) => AddVisible(fieldName, null);
-
         public GridColumn AddVisible(string fieldName, string caption)
         {
             var column = new GridColumn { FieldName = fieldName, Caption = caption };
@@ -132,7 +128,7 @@ namespace DevExpress.XtraGrid.Columns
         }
 
         /// <summary>Adds the column hidden, as a column added without a visible index is.</summary>
-        public void Add(GridColumn column)
+        internal void Add(GridColumn column)
         {
             if (column == null || items.Contains(column)) return;
             items.Add(column);

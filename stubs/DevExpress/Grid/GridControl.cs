@@ -21,9 +21,9 @@ namespace DevExpress.XtraGrid
     public class GridControl : BaseControl
     {
         /// <summary>No row.</summary>
-        public const int InvalidRowHandle = int.MinValue;
+        internal const int InvalidRowHandle = int.MinValue;
         /// <summary>The new-item row.</summary>
-        public const int NewItemRowHandle = int.MinValue + 1;
+        internal const int NewItemRowHandle = int.MinValue + 1;
         /// <summary>The auto-filter row.</summary>
         public const int AutoFilterRowHandle = int.MinValue + 2;
 
@@ -33,12 +33,22 @@ namespace DevExpress.XtraGrid
         public GridControl()
         {
             Grid = new GridDataView(this) { Dock = DockStyle.Fill };
+            VScroll = new VScrollBar { Dock = DockStyle.Right, Visible = false };
+            HScroll = new HScrollBar { Dock = DockStyle.Bottom, Visible = false };
+            VScroll.Scroll += (s, e) => mainView?.ScrollTo(e.NewValue, HScroll.Value);
+            HScroll.Scroll += (s, e) => mainView?.ScrollTo(VScroll.Value, e.NewValue);
             Controls.Add(Grid);
+            Controls.Add(VScroll);
+            Controls.Add(HScroll);
             Size = new Size(400, 200);
         }
 
         /// <summary>The DataGridView that shows the main view.</summary>
         internal GridDataView Grid { get; }
+
+        /// <summary>The view scrolls by itself: rows by the vertical bar, non-fixed columns by the horizontal one.</summary>
+        internal new VScrollBar VScroll { get; }
+        internal new HScrollBar HScroll { get; }
 
         internal ToolTip ErrorTip { get; } = new ToolTip();
 
@@ -73,6 +83,7 @@ namespace DevExpress.XtraGrid
 
         protected override void OnLookAndFeelChanged()
         {
+            if (IsDisposed || Disposing) return;
             mainView?.LayoutChanged();
             base.OnLookAndFeelChanged();
         }
@@ -81,6 +92,14 @@ namespace DevExpress.XtraGrid
         {
             base.OnFontChanged(e);
             mainView?.LayoutChanged();
+        }
+
+        /// <summary>Tab in an open editor moves to the next cell's editor.</summary>
+        protected override bool ProcessDialogKey(Keys keyData)
+        {
+            if ((keyData & ~Keys.Shift) == Keys.Tab && mainView?.ActiveEditor != null && mainView.OnEditorTab((keyData & Keys.Shift) != 0))
+                return true;
+            return base.ProcessDialogKey(keyData);
         }
 
         protected override void OnEnter(EventArgs e)
@@ -124,6 +143,7 @@ namespace DevExpress.XtraGrid
             StandardTab = true;
             EnableHeadersVisualStyles = false;
             BorderStyle = BorderStyle.None;
+            ScrollBars = ScrollBars.None;
             ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.DisableResizing;
             RowHeadersWidthSizeMode = DataGridViewRowHeadersWidthSizeMode.DisableResizing;
         }
@@ -188,22 +208,15 @@ namespace DevExpress.XtraGrid
             View?.OnGridColumnWidthChanged(e.Column);
         }
 
-        protected override void OnColumnDisplayIndexChanged(DataGridViewColumnEventArgs e)
+        protected override void OnMouseWheel(MouseEventArgs e)
         {
-            base.OnColumnDisplayIndexChanged(e);
-            View?.OnGridColumnMoved();
-        }
-
-        protected override void OnScroll(ScrollEventArgs e)
-        {
-            base.OnScroll(e);
-            View?.OnGridScroll();
+            View?.ScrollBy(-e.Delta / 120 * 3);
         }
 
         protected override void OnSizeChanged(EventArgs e)
         {
             base.OnSizeChanged(e);
-            View?.OnGridScroll();
+            View?.OnGridResized();
         }
 
         protected override void OnGotFocus(EventArgs e)

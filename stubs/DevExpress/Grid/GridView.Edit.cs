@@ -90,7 +90,6 @@ namespace DevExpress.XtraGrid.Views.Grid
             if (item == null || item.ReadOnly) return;
             ScrollIntoView(handle, column);
             Rectangle bounds = GetCellBounds(handle, column);
-            Console.WriteLine("DBG show " + handle + " " + column.FieldName + " " + bounds + " " + item);
             if (bounds.IsEmpty) return;
 
             BaseEdit editor = item.CreateEditor();
@@ -208,6 +207,8 @@ namespace DevExpress.XtraGrid.Views.Grid
         private void AddNewRow(GridColumn column, object value)
         {
             if (!(list is IBindingList bound) || !bound.AllowNew) throw new InvalidOperationException("New rows cannot be added here.");
+            var property = FindProperty(column.FieldName);
+            if (property != null) ConvertValue(value, property.PropertyType, false);
             object item = bound.AddNew();
             RefreshData();
             int handle = rowIndexes.IndexOf(IndexOfItem(item));

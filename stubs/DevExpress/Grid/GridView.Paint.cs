@@ -21,7 +21,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         private readonly HeaderObjectPainter headerPainter = new HeaderObjectPainter();
         private int hotHandle = GridControl.InvalidRowHandle;
         private GridHitInfo downHit;
-        private bool columnMovePosted;
+        private bool resizedSinceDown;
 
         public event EventHandler<RowCellCustomDrawEventArgs> CustomDrawCell;
         public event EventHandler<ColumnHeaderCustomDrawEventArgs> CustomDrawColumnHeader;
@@ -236,6 +236,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             var hit = CalcHitInfo(args.Location);
             bool wasFocused = hit.InRowCell && hit.RowHandle == focusedHandle && hit.Column == focusedColumn;
             downHit = hit;
+            resizedSinceDown = false;
             MouseDown?.Invoke(this, args);
             if (!hit.InRow)
             {
@@ -263,10 +264,16 @@ namespace DevExpress.XtraGrid.Views.Grid
             var down = downHit;
             downHit = null;
             MouseUp?.Invoke(this, args);
+            // Dragging a header onto another one moves the column there.
+            if (down != null && e.Button == MouseButtons.Left && down.InColumn && hit.InColumn && down.Column != hit.Column
+                && !resizedSinceDown && OptionsCustomization.AllowColumnMoving)
+                down.Column.VisibleIndex = hit.Column.VisibleIndex;
+            // A click opens the pressed cell's editor, even when pressing it scrolled the view.
             var mode = OptionsBehavior.EditorShowMode;
-            if (down != null && e.Button == MouseButtons.Left && (mode == EditorShowMode.Click || mode == EditorShowMode.MouseUp)
-                && hit.InRowCell && down.InRowCell && hit.RowHandle == down.RowHandle && hit.Column == down.Column)
-                Post(() => ShowEditorAt(hit.RowHandle, hit.Column));
+            bool sameCell = down != null && down.InRowCell && (hit.RowHandle == down.RowHandle && hit.Column == down.Column
+                || Math.Abs(args.X - down.HitPoint.X) + Math.Abs(args.Y - down.HitPoint.Y) <= 4);
+            if (sameCell && e.Button == MouseButtons.Left && (mode == EditorShowMode.Click || mode == EditorShowMode.MouseUp))
+                Post(() => ShowEditorAt(down.RowHandle, down.Column));
             return down == null || !down.InRow;
         }
 
@@ -296,33 +303,19 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         internal void OnGridColumnWidthChanged(DataGridViewColumn target)
         {
-            if (!(target.Tag is GridColumn column)) return;
+            if (syncing || !(target.Tag is GridColumn column)) return;
             column.SetWidthFromGrid(target.Width);
-            if (syncing) return;
+            resizedSinceDown = true;
             UpdateEditorBounds();
             ColumnWidthChanged?.Invoke(this, new ColumnEventArgs(column));
         }
 
-        /// <summary>After the user drags a header to a new place, the columns take the order shown.</summary>
-        internal void OnGridColumnMoved()
+        /// <summary>A new size changes how many rows fit and whether the scroll bars show.</summary>
+        internal void OnGridResized()
         {
-            if (syncing || columnMovePosted) return;
-            columnMovePosted = true;
-            Post(() =>
-            {
-                columnMovePosted = false;
-                var grid = Grid;
-                if (grid == null) return;
-                var order = grid.Columns.Cast<DataGridViewColumn>().OrderBy(c => c.DisplayIndex).Select(c => c.Tag as GridColumn)
-                    .Where(c => c != null && visibleOrder.Contains(c)).ToList();
-                visibleOrder.RemoveAll(order.Contains);
-                visibleOrder.InsertRange(0, order);
-                shownColumns = new List<GridColumn>();
-                SyncGrid();
-            });
+            if (syncing) ScheduleLayout();
+            else SyncGrid();
         }
-
-        internal void OnGridScroll() => UpdateEditorBounds();
 
         // ---------------------------------------------------------------- keys
 
@@ -334,9 +327,9 @@ namespace DevExpress.XtraGrid.Views.Grid
             var grid = Grid;
             if (grid == null) return false;
             var columns = shownColumns.Where(c => c.OptionsColumn.AllowFocus).ToList();
-            int row = RowIndexOf(focusedHandle);
+            int row = LogicalIndexOf(focusedHandle);
             int col = Math.Max(0, columns.IndexOf(focusedColumn));
-            int page = Math.Max(1, grid.DisplayedRowCount(false) - TopRows - 1);
+            int page = Math.Max(1, VisibleScrollRows - 1);
             switch (e.KeyCode)
             {
                 case Keys.Up: return MoveFocus(row - 1, col, columns);
@@ -346,7 +339,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 case Keys.Left: return MoveFocus(row, col - 1, columns);
                 case Keys.Right: return MoveFocus(row, col + 1, columns);
                 case Keys.Home: return e.Control ? MoveFocus(0, col, columns) : MoveFocus(row, 0, columns);
-                case Keys.End: return e.Control ? MoveFocus(grid.RowCount - 1, col, columns) : MoveFocus(row, columns.Count - 1, columns);
+                case Keys.End: return e.Control ? MoveFocus(LogicalRows - 1, col, columns) : MoveFocus(row, columns.Count - 1, columns);
                 case Keys.F2:
                 case Keys.Enter:
                     ShowEditor();
@@ -355,13 +348,25 @@ namespace DevExpress.XtraGrid.Views.Grid
             return false;
         }
 
+        /// <summary>Posts the editor and opens the next (or previous) cell's editor, wrapping to the next row.</summary>
+        internal bool OnEditorTab(bool back)
+        {
+            if (!CloseEditor()) return true;
+            var columns = shownColumns.Where(c => c.OptionsColumn.AllowFocus).ToList();
+            int col = columns.IndexOf(focusedColumn) + (back ? -1 : 1);
+            int row = LogicalIndexOf(focusedHandle);
+            if (col < 0) { col = columns.Count - 1; row--; }
+            if (col >= columns.Count) { col = 0; row++; }
+            if (row >= 0 && row < LogicalRows && MoveFocus(row, col, columns)) ShowEditor();
+            return true;
+        }
+
         private bool MoveFocus(int row, int col, List<GridColumn> columns)
         {
-            var grid = Grid;
-            if (grid.RowCount == 0) return true;
-            row = Math.Max(0, Math.Min(row, grid.RowCount - 1));
+            if (LogicalRows == 0) return true;
+            row = Math.Max(0, Math.Min(row, LogicalRows - 1));
             col = Math.Max(0, Math.Min(col, columns.Count - 1));
-            SetFocus(HandleOf(row), columns.Count > 0 ? columns[col] : null);
+            SetFocus(HandleAtLogical(row), columns.Count > 0 ? columns[col] : null);
             return true;
         }
 

@@ -41,11 +41,13 @@ namespace DevExpress.XtraGrid.Views.Grid
         private bool layoutPosted;
         private bool activeFilterEnabled = true;
         private int shownTopRows = -1;
+        private int topRow;
+        private int leftColumn;
 
         public GridView()
         {
             Columns = new GridColumnCollection(this);
-            OptionsView.Changed = OptionsCustomization.Changed = LayoutChanged;
+            OptionsView.Changed = LayoutChanged;
             foreach (var appearance in Appearance.All) appearance.Changed += (s, e) => ScheduleLayout();
         }
 
@@ -126,6 +128,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             props = list != null ? ListBindingHelper.GetListItemProperties(list) : null;
             if (list is IBindingList bound) bound.ListChanged += OnListChanged;
             filterValues.Clear();
+            topRow = 0;
             if (Columns.Count == 0 && props != null) PopulateColumnsCore();
             int previous = focusedHandle;
             focusedHandle = GridControl.InvalidRowHandle;
@@ -221,32 +224,44 @@ namespace DevExpress.XtraGrid.Views.Grid
         public int RowCount => rowIndexes.Count;
         public int DataRowCount => rowIndexes.Count;
 
+        // Rows in display order: the fixed top rows (filter row, new-item row at Top), then the scrolling rows
+        // (data rows, new-item row at Bottom). The DataGridView holds the fixed rows and the scrolling rows from
+        // topRow on that fit; the view scrolls by itself (Mono's DataGridView keeps no rows or columns fixed).
         private bool HasNewItemRow => list != null && OptionsView.NewItemRowPosition != NewItemRowPosition.None;
-        private int TopRows => (OptionsView.ShowAutoFilterRow ? 1 : 0) + (HasNewItemRow && OptionsView.NewItemRowPosition == NewItemRowPosition.Top ? 1 : 0);
-        private int TotalRows => TopRows + rowIndexes.Count + (HasNewItemRow && OptionsView.NewItemRowPosition == NewItemRowPosition.Bottom ? 1 : 0);
+        private bool NewItemRowOnTop => HasNewItemRow && OptionsView.NewItemRowPosition == NewItemRowPosition.Top;
+        private int TopRows => (OptionsView.ShowAutoFilterRow ? 1 : 0) + (NewItemRowOnTop ? 1 : 0);
+        private int ScrollRows => rowIndexes.Count + (HasNewItemRow && !NewItemRowOnTop ? 1 : 0);
+        private int LogicalRows => TopRows + ScrollRows;
 
-        /// <summary>The DataGridView row that shows a handle, -1 for none.</summary>
-        internal int RowIndexOf(int handle)
+        private int LogicalIndexOf(int handle)
         {
             if (handle == GridControl.AutoFilterRowHandle) return OptionsView.ShowAutoFilterRow ? 0 : -1;
             if (handle == GridControl.NewItemRowHandle)
-            {
-                if (!HasNewItemRow) return -1;
-                return OptionsView.NewItemRowPosition == NewItemRowPosition.Top ? (OptionsView.ShowAutoFilterRow ? 1 : 0) : TopRows + rowIndexes.Count;
-            }
+                return !HasNewItemRow ? -1 : NewItemRowOnTop ? TopRows - 1 : TopRows + rowIndexes.Count;
             return handle >= 0 && handle < rowIndexes.Count ? TopRows + handle : -1;
         }
 
-        internal int HandleOf(int rowIndex)
+        private int HandleAtLogical(int index)
         {
-            if (rowIndex < 0) return GridControl.InvalidRowHandle;
-            if (OptionsView.ShowAutoFilterRow && rowIndex-- == 0) return GridControl.AutoFilterRowHandle;
-            if (HasNewItemRow && OptionsView.NewItemRowPosition == NewItemRowPosition.Top && rowIndex-- == 0) return GridControl.NewItemRowHandle;
-            if (rowIndex < rowIndexes.Count) return rowIndex;
-            return rowIndex == rowIndexes.Count && HasNewItemRow ? GridControl.NewItemRowHandle : GridControl.InvalidRowHandle;
+            if (index < 0 || index >= LogicalRows) return GridControl.InvalidRowHandle;
+            if (index == 0 && OptionsView.ShowAutoFilterRow) return GridControl.AutoFilterRowHandle;
+            if (index < TopRows || index == TopRows + rowIndexes.Count) return GridControl.NewItemRowHandle;
+            return index - TopRows;
         }
 
-        public bool IsValidRowHandle(int rowHandle) => RowIndexOf(rowHandle) >= 0;
+        /// <summary>The DataGridView row that shows a handle, -1 when it is not on screen.</summary>
+        internal int RowIndexOf(int handle)
+        {
+            int index = LogicalIndexOf(handle);
+            if (index < TopRows) return index;
+            index -= topRow;
+            var grid = Grid;
+            return index >= TopRows && grid != null && index < grid.RowCount ? index : -1;
+        }
+
+        internal int HandleOf(int rowIndex) => rowIndex < 0 ? GridControl.InvalidRowHandle : HandleAtLogical(rowIndex < TopRows ? rowIndex : rowIndex + topRow);
+
+        public bool IsValidRowHandle(int rowHandle) => LogicalIndexOf(rowHandle) >= 0;
 
         public bool IsFilterRow(int rowHandle) => rowHandle == GridControl.AutoFilterRowHandle;
 
@@ -315,6 +330,8 @@ namespace DevExpress.XtraGrid.Views.Grid
             if (property == null) return;
             object converted = ConvertValue(value, property.PropertyType, item is DataRowView);
             property.SetValue(item, converted);
+            // Mono's binding leaves the row in an edit; the value is committed at once as on .NET.
+            if (item is DataRowView edited && edited.IsEdit) edited.EndEdit();
             if (activeEditor != null && editHandle == rowHandle && editColumn == column && !activeEditor.IsModified)
             {
                 activeEditor.EditValue = converted == DBNull.Value ? null : converted;
@@ -431,35 +448,61 @@ namespace DevExpress.XtraGrid.Views.Grid
             Invalidate();
         }
 
-        public void MakeRowVisible(int rowHandle) => ScrollIntoView(rowHandle, null);
-
         public void MakeRowVisible(int rowHandle, bool invalidate) => ScrollIntoView(rowHandle, null);
 
         private void ScrollIntoView(int rowHandle, GridColumn column)
         {
-            var grid = Grid;
-            int row = RowIndexOf(rowHandle);
-            if (grid == null || row < 0 || row >= grid.RowCount || !grid.IsHandleCreated) return;
-            try
+            int index = LogicalIndexOf(rowHandle) - TopRows;
+            int top = topRow, left = leftColumn;
+            if (index >= 0)
             {
-                int top = TopRows;
-                if (row >= top)
-                {
-                    int first = grid.FirstDisplayedScrollingRowIndex;
-                    int shown = Math.Max(1, grid.DisplayedRowCount(false) - top);
-                    if (first >= 0 && row < first) grid.FirstDisplayedScrollingRowIndex = row;
-                    else if (first >= 0 && row >= first + shown) grid.FirstDisplayedScrollingRowIndex = Math.Max(top, row - shown + 1);
-                }
-                int col = column == null ? -1 : shownColumns.IndexOf(column);
-                if (col >= 0 && !grid.Columns[col].Frozen)
-                {
-                    Rectangle cell = grid.GetColumnDisplayRectangle(col, false);
-                    Rectangle visible = grid.GetColumnDisplayRectangle(col, true);
-                    if (cell.IsEmpty || visible.Width < cell.Width) grid.FirstDisplayedScrollingColumnIndex = col;
-                }
+                int capacity = VisibleScrollRows;
+                if (index < topRow) top = index;
+                else if (index >= topRow + capacity) top = index - capacity + 1;
             }
-            catch (InvalidOperationException)
+            var scrolling = ScrollingColumns;
+            int k = column == null ? -1 : scrolling.IndexOf(column);
+            if (k >= 0 && k < left) left = k;
+            else if (k >= 0)
             {
+                while (left < k && scrolling.Skip(left).Take(k - left + 1).Sum(c => c.Width) > AvailableWidth) left++;
+            }
+            ScrollTo(top, left);
+        }
+
+        /// <summary>Scrolls to the first scrolling row and the first non-fixed column shown.</summary>
+        internal void ScrollTo(int top, int left)
+        {
+            if (top == topRow && left == leftColumn) return;
+            topRow = Math.Max(0, top);
+            leftColumn = Math.Max(0, left);
+            SyncGrid();
+        }
+
+        internal void ScrollBy(int rows) => ScrollTo(topRow + rows, leftColumn);
+
+        private int VisibleScrollRows
+        {
+            get
+            {
+                var grid = Grid;
+                if (grid == null) return 1;
+                int height = grid.ClientSize.Height - (grid.ColumnHeadersVisible ? grid.ColumnHeadersHeight : 0) - TopRows * RowHeightPixels;
+                return Math.Max(1, height / RowHeightPixels);
+            }
+        }
+
+        private List<GridColumn> ScrollingColumns => VisibleColumns.Where(c => c.Fixed != FixedStyle.Left).ToList();
+
+        /// <summary>The width left for the scrolling columns.</summary>
+        private int AvailableWidth
+        {
+            get
+            {
+                var grid = Grid;
+                if (grid == null) return 0;
+                return grid.ClientSize.Width - (OptionsView.ShowIndicator ? grid.RowHeadersWidth : 0)
+                    - VisibleColumns.Where(c => c.Fixed == FixedStyle.Left).Sum(c => c.Width);
             }
         }
 
@@ -468,8 +511,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         /// <summary>The visible columns in display order (left-fixed ones first).</summary>
         public List<GridColumn> VisibleColumns =>
             visibleOrder.Where(c => c.Fixed == FixedStyle.Left)
-                .Concat(visibleOrder.Where(c => c.Fixed == FixedStyle.None))
-                .Concat(visibleOrder.Where(c => c.Fixed == FixedStyle.Right)).ToList();
+                .Concat(visibleOrder.Where(c => c.Fixed == FixedStyle.None)).ToList();
 
         internal int VisibleIndexOf(GridColumn column) => VisibleColumns.IndexOf(column);
 
@@ -528,7 +570,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         public void Invalidate() => Grid?.Invalidate();
 
-        public void InvalidateRow(int rowHandle)
+        internal void InvalidateRow(int rowHandle)
         {
             var grid = Grid;
             int row = RowIndexOf(rowHandle);
@@ -557,7 +599,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             }
         }
 
-        /// <summary>Brings the DataGridView in line with the columns, rows and options.</summary>
+        /// <summary>Brings the DataGridView and the scroll bars in line with the columns, rows, options and scrolling.</summary>
         private void SyncGrid()
         {
             var grid = Grid;
@@ -566,69 +608,62 @@ namespace DevExpress.XtraGrid.Views.Grid
             try
             {
                 var display = VisibleColumns;
-                bool rebuildRows = false;
                 if (!display.SequenceEqual(shownColumns))
                 {
                     grid.Rows.Clear();
                     grid.Columns.Clear();
                     foreach (var column in display)
                     {
-                        grid.Columns.Add(new DataGridViewTextBoxColumn
-                        {
-                            SortMode = DataGridViewColumnSortMode.NotSortable,
-                            MinimumWidth = 10,
-                            Tag = column
-                        });
+                        grid.Columns.Add(new DataGridViewTextBoxColumn { SortMode = DataGridViewColumnSortMode.NotSortable, MinimumWidth = 10, Tag = column });
                     }
                     shownColumns = display;
-                    rebuildRows = true;
                 }
+                grid.RowHeadersVisible = OptionsView.ShowIndicator;
+                if (OptionsView.ShowIndicator) grid.RowHeadersWidth = Math.Max(4, indicatorWidth > 0 ? indicatorWidth : 24);
+                int headerHeight = Math.Max(20, (Appearance.HeaderPanel.Font ?? GridFont).Height + 10);
+                if (grid.ColumnHeadersHeight != headerHeight) grid.ColumnHeadersHeight = headerHeight;
+                grid.BackgroundColor = Skin.BackColor;
+
+                // Columns: the non-fixed ones before leftColumn are hidden, which scrolls the view sideways.
                 bool autoWidth = OptionsView.ColumnAutoWidth;
-                for (int i = display.Count - 1; i >= 0; i--)
+                var scrolling = ScrollingColumns;
+                int maxLeft = 0;
+                if (!autoWidth)
                 {
-                    if (display[i].Fixed != FixedStyle.Left && grid.Columns[i].Frozen) grid.Columns[i].Frozen = false;
+                    int width = 0, fit = 0;
+                    for (int i = scrolling.Count - 1; i >= 0 && (width += scrolling[i].Width) <= AvailableWidth; i--) fit++;
+                    maxLeft = Math.Max(0, scrolling.Count - Math.Max(1, fit));
                 }
+                leftColumn = Math.Min(leftColumn, maxLeft);
+                // ColumnAutoWidth shares the view's width among the columns in proportion to their widths.
+                int free = grid.ClientSize.Width - (OptionsView.ShowIndicator ? grid.RowHeadersWidth : 0);
+                int sum = Math.Max(1, display.Sum(c => c.Width));
                 for (int i = 0; i < display.Count; i++)
                 {
                     var target = grid.Columns[i];
                     var column = display[i];
                     target.HeaderText = column.GetCaption();
-                    if (column.Fixed == FixedStyle.Left && !target.Frozen) target.Frozen = true;
-                    if (autoWidth)
-                    {
-                        target.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
-                        target.FillWeight = Math.Max(1, column.Width);
-                    }
-                    else
-                    {
-                        target.AutoSizeMode = DataGridViewAutoSizeColumnMode.None;
-                        if (target.Width != column.Width) target.Width = column.Width;
-                    }
+                    bool shown = scrolling.IndexOf(column) < 0 || scrolling.IndexOf(column) >= leftColumn;
+                    if (target.Visible != shown) target.Visible = shown;
+                    int width = autoWidth ? Math.Max(10, free * column.Width / sum) : column.Width;
+                    if (target.Width != width) target.Width = width;
                 }
-                grid.AllowUserToOrderColumns = OptionsCustomization.AllowColumnMoving;
-                grid.RowHeadersVisible = OptionsView.ShowIndicator;
-                if (OptionsView.ShowIndicator) grid.RowHeadersWidth = Math.Max(4, indicatorWidth > 0 ? indicatorWidth : 24);
-                int headerHeight = Math.Max(20, (Appearance.HeaderPanel.Font ?? GridFont).Height + 10);
-                if (grid.ColumnHeadersHeight != headerHeight) grid.ColumnHeadersHeight = headerHeight;
-                var skin = Skin;
-                grid.BackgroundColor = skin.BackColor;
-                grid.GridColor = LineColor;
+                SetScrollBar(gridControl.HScroll, maxLeft > 0, maxLeft, 1, leftColumn);
 
+                // Rows: the fixed top rows, then the scrolling rows from topRow on that fit.
                 int height = RowHeightPixels;
                 int top = TopRows;
-                if (height != grid.RowTemplate.Height || top != shownTopRows) rebuildRows = true;
-                int total = display.Count == 0 ? 0 : TotalRows;
-                if (rebuildRows)
+                if (height != grid.RowTemplate.Height || top != shownTopRows)
                 {
                     grid.Rows.Clear();
                     grid.RowTemplate.Height = height;
                     shownTopRows = top;
                 }
+                int capacity = VisibleScrollRows;
+                topRow = Math.Max(0, Math.Min(topRow, ScrollRows - capacity));
+                int total = display.Count == 0 ? 0 : top + Math.Min(ScrollRows - topRow, capacity + 1);
                 if (grid.RowCount != total) grid.RowCount = total;
-                for (int i = 0; i < top && i < grid.RowCount; i++)
-                {
-                    if (!grid.Rows[i].Frozen) grid.Rows[i].Frozen = true;
-                }
+                SetScrollBar(gridControl.VScroll, ScrollRows > capacity, ScrollRows - 1, capacity, topRow);
             }
             finally
             {
@@ -636,6 +671,19 @@ namespace DevExpress.XtraGrid.Views.Grid
             }
             grid.Invalidate();
             UpdateEditorBounds();
+        }
+
+        private static void SetScrollBar(ScrollBar bar, bool visible, int maximum, int largeChange, int value)
+        {
+            if (visible)
+            {
+                bar.Minimum = 0;
+                bar.Maximum = Math.Max(0, maximum);
+                bar.LargeChange = Math.Max(1, largeChange);
+                bar.SmallChange = 1;
+                bar.Value = Math.Max(0, Math.Min(value, bar.Maximum));
+            }
+            if (bar.Visible != visible) bar.Visible = visible;
         }
 
         /// <summary>The columns' widths fitted to their captions and cell texts.</summary>
@@ -677,7 +725,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             var grid = Grid;
             int row = RowIndexOf(rowHandle);
             int col = shownColumns.IndexOf(column);
-            if (grid == null || row < 0 || row >= grid.RowCount || col < 0) return Rectangle.Empty;
+            if (grid == null || row < 0 || row >= grid.RowCount || col < 0 || !grid.Columns[col].Visible) return Rectangle.Empty;
             Rectangle r = grid.GetCellDisplayRectangle(col, row, false);
             if (r.IsEmpty) return r;
             r.Offset(grid.Location);
@@ -688,7 +736,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         {
             var grid = Grid;
             int col = shownColumns.IndexOf(column);
-            if (grid == null || col < 0) return Rectangle.Empty;
+            if (grid == null || col < 0 || !grid.Columns[col].Visible) return Rectangle.Empty;
             Rectangle r = grid.GetCellDisplayRectangle(col, -1, false);
             if (r.IsEmpty) return r;
             r.Offset(grid.Location);

@@ -51,11 +51,10 @@ namespace DevExpress.XtraGrid.Views.Grid
         public DefaultBoolean EnableAppearanceHotTrackedRow { get; set; } = DefaultBoolean.Default;
     }
 
-    public class GridOptionsCustomization : ViewOptionsBase
+    public class GridOptionsCustomization
     {
-        private bool allowColumnMoving = true;
-
-        public bool AllowColumnMoving { get => allowColumnMoving; set => Set(ref allowColumnMoving, value); }
+        /// <summary>Dragging a header onto another one moves the column.</summary>
+        public bool AllowColumnMoving { get; set; } = true;
         public bool AllowFilter { get; set; } = true;
         public bool AllowSort { get; set; } = true;
     }

@@ -10,12 +10,12 @@ namespace DevExpress.XtraGrid.Views.Grid.ViewInfo
     /// <summary>What lies under a point of the grid.</summary>
     public class GridHitInfo
     {
-        public Point HitPoint { get; internal set; }
+        internal Point HitPoint { get; set; }
         public bool InColumn { get; internal set; }
         public bool InColumnPanel { get; internal set; }
         public bool InRow { get; internal set; }
         public bool InRowCell { get; internal set; }
-        public bool InRowIndicator { get; internal set; }
+        internal bool InRowIndicator { get; set; }
         public int RowHandle { get; internal set; } = GridControl.InvalidRowHandle;
         public GridColumn Column { get; internal set; }
     }
@@ -30,8 +30,8 @@ namespace DevExpress.XtraGrid.Views.Grid.ViewInfo
             Appearance = appearance;
         }
 
-        public int RowHandle { get; }
-        public GridColumn Column { get; }
+        internal int RowHandle { get; }
+        internal GridColumn Column { get; }
         public Rectangle Bounds { get; }
         public AppearanceObject Appearance { get; }
     }
@@ -47,10 +47,10 @@ namespace DevExpress.XtraGrid.Views.Grid.ViewInfo
             Caption = column?.GetCaption() ?? "";
         }
 
-        public GridColumn Column { get; }
+        internal GridColumn Column { get; }
         public Rectangle Bounds { get; }
-        public string Caption { get; set; }
-        public AppearanceObject Appearance { get; }
+        internal string Caption { get; set; }
+        internal AppearanceObject Appearance { get; }
 
         /// <summary>Glyphs painted inside the header besides its caption.</summary>
         public List<object> InnerElements { get; } = new List<object>();
@@ -66,7 +66,7 @@ namespace DevExpress.XtraGrid.Views.Grid.ViewInfo
             IsRowIndicator = isRowIndicator;
         }
 
-        public Rectangle Bounds { get; }
+        internal Rectangle Bounds { get; }
         public bool IsRowIndicator { get; }
     }
 
@@ -107,8 +107,6 @@ namespace DevExpress.XtraGrid.Views.Grid.ViewInfo
 
         public GridColumnsInfo ColumnsInfo { get; }
 
-        public Rectangle ViewRect => view.ViewRect;
-
         /// <summary>The cell as shown, or null when its row or column is not on screen.</summary>
         public GridCellInfo GetGridCellInfo(int rowHandle, GridColumn column)
         {
@@ -137,6 +135,20 @@ namespace DevExpress.XtraGrid.Views.Grid.ViewInfo
     /// <summary>Text painting shared by cells, headers and the indicator.</summary>
     internal static class GridPaint
     {
+        /// <summary>The text cut to fit the width, ending in "..." when cut.</summary>
+        private static string Fit(Graphics g, string text, Font font, int width)
+        {
+            if (g.MeasureString(text, font).Width <= width) return text;
+            int low = 0, high = text.Length;
+            while (low < high)
+            {
+                int mid = (low + high + 1) / 2;
+                if (g.MeasureString(text.Substring(0, mid) + "...", font).Width <= width) low = mid;
+                else high = mid - 1;
+            }
+            return text.Substring(0, low) + "...";
+        }
+
         public static void DrawText(Graphics g, string text, AppearanceObject app, Rectangle r, HorzAlignment defaultAlignment)
         {
             if (string.IsNullOrEmpty(text) || r.Width <= 0 || r.Height <= 0) return;
@@ -147,15 +159,17 @@ namespace DevExpress.XtraGrid.Views.Grid.ViewInfo
                 format.Alignment = h == HorzAlignment.Center ? StringAlignment.Center : h == HorzAlignment.Far ? StringAlignment.Far : StringAlignment.Near;
                 format.LineAlignment = options.VAlignment == VertAlignment.Top ? StringAlignment.Near
                     : options.VAlignment == VertAlignment.Bottom ? StringAlignment.Far : StringAlignment.Center;
+                Font font = app.Font ?? System.Windows.Forms.Control.DefaultFont;
+                format.Trimming = options.Trimming == Trimming.None ? StringTrimming.None : StringTrimming.EllipsisCharacter;
                 if (options.WordWrap != WordWrap.Wrap)
                 {
                     format.FormatFlags |= StringFormatFlags.NoWrap;
                     text = text.Replace("\r\n", " ").Replace('\n', ' ').Replace('\r', ' ');
+                    if (options.Trimming != Trimming.None) text = Fit(g, text, font, r.Width);
                 }
-                format.Trimming = options.Trimming == Trimming.None ? StringTrimming.None : StringTrimming.EllipsisCharacter;
                 using (var brush = new SolidBrush(app.ForeColor.IsEmpty ? Color.Black : app.ForeColor))
                 {
-                    g.DrawString(text, app.Font ?? System.Windows.Forms.Control.DefaultFont, brush, r, format);
+                    g.DrawString(text, font, brush, r, format);
                 }
             }
         }
