@@ -4,6 +4,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Windows.Forms;
+using DevExpress.LookAndFeel;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid.Views;
@@ -18,7 +19,8 @@ namespace DevExpress.XtraGrid.Views
 
 namespace DevExpress.XtraGrid
 {
-    public class GridControl : BaseControl
+    /// <summary>A UserControl, not a BaseControl: it paints with the application's default skin.</summary>
+    public class GridControl : UserControl
     {
         /// <summary>No row.</summary>
         internal const int InvalidRowHandle = int.MinValue;
@@ -41,6 +43,20 @@ namespace DevExpress.XtraGrid
             Controls.Add(VScroll);
             Controls.Add(HScroll);
             Size = new Size(400, 200);
+            UserLookAndFeel.Default.StyleChanged += DefaultStyleChanged;
+        }
+
+        private void DefaultStyleChanged(object sender, EventArgs e)
+        {
+            if (IsDisposed || Disposing) return;
+            mainView?.LayoutChanged();
+            Invalidate(true);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            UserLookAndFeel.Default.StyleChanged -= DefaultStyleChanged;
+            base.Dispose(disposing);
         }
 
         /// <summary>The DataGridView that shows the main view.</summary>
@@ -80,13 +96,6 @@ namespace DevExpress.XtraGrid
         }
 
         public void RefreshDataSource() => mainView?.RefreshData();
-
-        protected override void OnLookAndFeelChanged()
-        {
-            if (IsDisposed || Disposing) return;
-            mainView?.LayoutChanged();
-            base.OnLookAndFeelChanged();
-        }
 
         protected override void OnFontChanged(EventArgs e)
         {

@@ -34,7 +34,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         /// <summary>Keys of the grid and of its open editor.</summary>
         public event KeyEventHandler KeyDown;
 
-        private SkinContainer Skin => (gridControl?.LookAndFeel ?? UserLookAndFeel.Default).ActiveSkin;
+        private SkinContainer Skin => UserLookAndFeel.Default.ActiveSkin;
 
         private Color LineColor => Blend(Skin.BackColor, IsDark(Skin.BackColor) ? Color.White : Color.Black, 0.15f);
 
