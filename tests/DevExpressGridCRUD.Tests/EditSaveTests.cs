@@ -54,6 +54,51 @@ namespace DevExpressGridCRUD.Tests
         }
 
         [Fact]
+        public void DetailAddIsRefusedWithoutAMasterKey()
+        {
+            using (var boxes = new MessageBoxes())
+            {
+                var (form, master, detail) = StartAndBrowseTests.OpenTestForm();
+                using (form)
+                {
+                    int rows = detail.GridView.RowCount;
+                    detail.SetNewRecordValue("phi_pooltable_id", -1);
+                    Press(detail, "Add");
+                    Assert.Contains("Cannot add new record", boxes.Texts.Single());
+                    Assert.Equal(rows, detail.GridView.RowCount);
+                }
+            }
+        }
+
+        [Fact]
+        public void SqlServerSaveBringsTheNewIdBack()
+        {
+            using (var boxes = new MessageBoxes())
+            using (var host = new Form())
+            {
+                var grid = new Grid { Dock = DockStyle.Fill };
+                host.Controls.Add(grid);
+                Ui.Show(host);
+                Ui.FreshDatabases();
+                grid.ConnectionString = "Server=localhost;Database=goldenbase;User Id=sa;Password=x;";
+                grid.AddColumn("phi_id", "phi_id", "Number", null, false, true);
+                grid.AddColumn("phi_pooltable_id", "phi_pooltable_id", "Number", null, true, false, "", "", 2);
+                grid.AddColumn("phi_comments", "phi_comments", "Text");
+                Ui.Run(() => grid.ConnectAndLoadAsync(grid.ConnectionString, "pooltablehistory", "phi_id"));
+                int created = 0;
+                grid.RowCreated += (s, id) => created = id;
+
+                Press(grid, "Add");
+                int handle = grid.GridView.FocusedRowHandle;
+                grid.GridView.SetRowCellValue(handle, "phi_comments", "SQL Server");
+                Press(grid, "Save");
+                Ui.Pump(() => created > 0);
+                Assert.Equal(created.ToString(), grid.GridView.GetRowCellValue(handle, "phi_id").ToString());
+                Assert.Equal("SQL Server", Ui.Query("goldenbase.mdf", "SELECT phi_comments FROM pooltablehistory WHERE phi_pooltable_id = 2 AND phi_id = " + created).Single()[0]);
+            }
+        }
+
+        [Fact]
         public void InvalidMobileAndAfmBlockTheSaveAndAreNamed()
         {
             using (var boxes = new MessageBoxes())

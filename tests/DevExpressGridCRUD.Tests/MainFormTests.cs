@@ -56,6 +56,24 @@ namespace DevExpressGridCRUD.Tests
         }
 
         [Fact]
+        public void UnknownDatabaseFailsAndStaysOnTheConnectionPanel()
+        {
+            using (var boxes = new MessageBoxes())
+            using (var form = new MainForm())
+            {
+                Ui.Show(form);
+                var schema = (BindingList<ColumnSchema>)((GridControl)Ui.Field(form, "schemaGridControl")).DataSource;
+                schema.Add(new ColumnSchema { ColumnName = "pol_id" });
+                ((TextBox)Ui.Field(form, "txtTableName")).Text = "pooltable";
+                ((TextBox)Ui.Field(form, "txtConnectionString")).Text = "Server=(local);Database=nosuchbase;User Id=sa;Password=x;";
+                Ui.Find<Button>(form).First(b => b.Text == "Connect & Load").PerformClick();
+                Ui.Pump(() => boxes.Texts.Count == 1);
+                Assert.StartsWith("Connection failed: ", boxes.Texts[0]);
+                Assert.True(((Panel)Ui.Field(form, "connectionPanel")).Visible);
+            }
+        }
+
+        [Fact]
         public void SaveStoresAnEditedRow()
         {
             using (var boxes = new MessageBoxes())

@@ -77,6 +77,25 @@ namespace DevExpressGridCRUD.Tests
         }
 
         [Fact]
+        public void DraggingAHeaderDoesNotSort()
+        {
+            using (new MessageBoxes())
+            {
+                var (form, master, detail) = StartAndBrowseTests.OpenTestForm();
+                using (form)
+                {
+                    var bounds = master.GridView.GetViewInfo().ColumnsInfo[master.GridView.Columns["pol_mobile"]].Bounds;
+                    int x = bounds.Left + 5, y = bounds.Top + bounds.Height / 2;
+                    Ui.Call(DataGrid(master), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+                    Ui.Call(DataGrid(master), "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, x + 20, y, 0));
+                    Ui.Call(DataGrid(master), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, x + 20, y, 0));
+                    Ui.Wait(300);
+                    Assert.Equal("pol_id", master.SortField);
+                }
+            }
+        }
+
+        [Fact]
         public void PagesHoldTheirOwnRows()
         {
             using (new MessageBoxes())
