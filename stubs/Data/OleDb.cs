@@ -28,9 +28,7 @@ namespace System.Data.OleDb
     {
         private static readonly Regex JetDate = new Regex(@"#(\d{1,2})/(\d{1,2})/(\d{4})#");
 
-        public OleDbCommand(string cmdText, OleDbConnection connection) : base(cmdText, connection, new OleDbParameterCollection()) { }
-
-        public new OleDbParameterCollection Parameters => (OleDbParameterCollection)base.Parameters;
+        public OleDbCommand(string cmdText, OleDbConnection connection) : base(cmdText, connection) { }
 
         /// <summary>#m/d/yyyy# dates become the stored text form; each ? becomes @p1, @p2, ... bound by position.</summary>
         internal override string Translate(string sql, out bool positional)
@@ -51,46 +49,18 @@ namespace System.Data.OleDb
         }
     }
 
-    public sealed class OleDbParameterCollection : SqliteBridgeParameterCollection
+    public sealed class OleDbDataAdapter : SqliteBridgeDataAdapter<OleDbCommand>
     {
-        internal OleDbParameterCollection() { }
-    }
-
-    public sealed class OleDbDataAdapter : SqliteBridgeDataAdapter
-    {
-        public OleDbDataAdapter(OleDbCommand selectCommand)
-        {
-            SelectCommand = selectCommand;
-        }
+        public OleDbDataAdapter(OleDbCommand selectCommand) : base(selectCommand) { }
 
         public OleDbDataAdapter(string selectCommandText, OleDbConnection selectConnection)
             : this(new OleDbCommand(selectCommandText, selectConnection)) { }
-
-        public new OleDbCommand SelectCommand { get => (OleDbCommand)base.SelectCommand; set => base.SelectCommand = value; }
-        public new OleDbCommand InsertCommand { get => (OleDbCommand)base.InsertCommand; set => base.InsertCommand = value; }
-
-        public event EventHandler<OleDbRowUpdatedEventArgs> RowUpdated;
-
-        protected override RowUpdatedEventArgs CreateRowUpdatedEvent(DataRow dataRow, IDbCommand command, StatementType statementType, DataTableMapping tableMapping)
-            => new OleDbRowUpdatedEventArgs(dataRow, command, statementType, tableMapping);
-
-        protected override void OnRowUpdated(RowUpdatedEventArgs value) => RowUpdated?.Invoke(this, (OleDbRowUpdatedEventArgs)value);
-    }
-
-    public sealed class OleDbRowUpdatedEventArgs : RowUpdatedEventArgs
-    {
-        public OleDbRowUpdatedEventArgs(DataRow dataRow, IDbCommand command, StatementType statementType, DataTableMapping tableMapping)
-            : base(dataRow, command, statementType, tableMapping) { }
-
-        public new OleDbCommand Command => (OleDbCommand)base.Command;
     }
 
     /// <summary>Jet's builder writes positional ? markers.</summary>
-    public sealed class OleDbCommandBuilder : SqliteBridgeCommandBuilder
+    public sealed class OleDbCommandBuilder : SqliteBridgeCommandBuilder<OleDbCommand>
     {
         public OleDbCommandBuilder(OleDbDataAdapter adapter) : base(adapter) { }
-
-        public new OleDbCommand GetInsertCommand() => (OleDbCommand)base.GetInsertCommand();
 
         protected override string GetParameterPlaceholder(int parameterOrdinal) => "?";
     }

@@ -33,9 +33,7 @@ namespace System.Data.SqlClient
         private static readonly Regex Unicode = new Regex(@"\bN(?=\u0001)");
         private static readonly Regex OffsetFetch = new Regex(@"\bOFFSET\s+(\S+)\s+ROWS?\s+FETCH\s+(?:NEXT|FIRST)\s+(\S+)\s+ROWS?\s+ONLY", RegexOptions.IgnoreCase);
 
-        public SqlCommand(string cmdText, SqlConnection connection) : base(cmdText, connection, new SqlParameterCollection()) { }
-
-        public new SqlParameterCollection Parameters => (SqlParameterCollection)base.Parameters;
+        public SqlCommand(string cmdText, SqlConnection connection) : base(cmdText, connection) { }
 
         public SqlCommand Clone() => CloneInto(new SqlCommand(CommandText, (SqlConnection)Connection));
 
@@ -47,44 +45,16 @@ namespace System.Data.SqlClient
         }
     }
 
-    public sealed class SqlParameterCollection : SqliteBridgeParameterCollection
+    public sealed class SqlDataAdapter : SqliteBridgeDataAdapter<SqlCommand>
     {
-        internal SqlParameterCollection() { }
-    }
-
-    public sealed class SqlDataAdapter : SqliteBridgeDataAdapter
-    {
-        public SqlDataAdapter(SqlCommand selectCommand)
-        {
-            SelectCommand = selectCommand;
-        }
+        public SqlDataAdapter(SqlCommand selectCommand) : base(selectCommand) { }
 
         public SqlDataAdapter(string selectCommandText, SqlConnection selectConnection)
             : this(new SqlCommand(selectCommandText, selectConnection)) { }
-
-        public new SqlCommand SelectCommand { get => (SqlCommand)base.SelectCommand; set => base.SelectCommand = value; }
-        public new SqlCommand InsertCommand { get => (SqlCommand)base.InsertCommand; set => base.InsertCommand = value; }
-
-        public event EventHandler<SqlRowUpdatedEventArgs> RowUpdated;
-
-        protected override RowUpdatedEventArgs CreateRowUpdatedEvent(DataRow dataRow, IDbCommand command, StatementType statementType, DataTableMapping tableMapping)
-            => new SqlRowUpdatedEventArgs(dataRow, command, statementType, tableMapping);
-
-        protected override void OnRowUpdated(RowUpdatedEventArgs value) => RowUpdated?.Invoke(this, (SqlRowUpdatedEventArgs)value);
     }
 
-    public sealed class SqlRowUpdatedEventArgs : RowUpdatedEventArgs
-    {
-        public SqlRowUpdatedEventArgs(DataRow row, IDbCommand command, StatementType statementType, DataTableMapping tableMapping)
-            : base(row, command, statementType, tableMapping) { }
-
-        public new SqlCommand Command => (SqlCommand)base.Command;
-    }
-
-    public sealed class SqlCommandBuilder : SqliteBridgeCommandBuilder
+    public sealed class SqlCommandBuilder : SqliteBridgeCommandBuilder<SqlCommand>
     {
         public SqlCommandBuilder(SqlDataAdapter adapter) : base(adapter) { }
-
-        public new SqlCommand GetInsertCommand() => (SqlCommand)base.GetInsertCommand();
     }
 }

@@ -211,14 +211,15 @@ namespace System.Data.SqliteBridge
     /// </summary>
     public abstract class SqliteBridgeCommand : DbCommand
     {
-        private readonly SqliteBridgeParameterCollection parameters;
+        private readonly SqliteBridgeParameterCollection parameters = new SqliteBridgeParameterCollection();
 
-        protected SqliteBridgeCommand(string commandText, DbConnection connection, SqliteBridgeParameterCollection parameters)
+        protected SqliteBridgeCommand(string commandText, DbConnection connection)
         {
             CommandText = commandText ?? "";
             DbConnection = connection;
-            this.parameters = parameters;
         }
+
+        public new SqliteBridgeParameterCollection Parameters => parameters;
 
         /// <summary>SQLite text for sql; positional when the parameters bind by order as @p1, @p2, ...</summary>
         internal abstract string Translate(string sql, out bool positional);
@@ -393,21 +394,39 @@ namespace System.Data.SqliteBridge
     {
         internal event Action<RowUpdatingEventArgs> Updating;
 
+        public event EventHandler<RowUpdatedEventArgs> RowUpdated;
+
         protected override void OnRowUpdating(RowUpdatingEventArgs value) => Updating?.Invoke(value);
+
+        protected override void OnRowUpdated(RowUpdatedEventArgs value) => RowUpdated?.Invoke(this, value);
+    }
+
+    /// <summary>An adapter whose commands are the provider's command type.</summary>
+    public abstract class SqliteBridgeDataAdapter<TCommand> : SqliteBridgeDataAdapter where TCommand : SqliteBridgeCommand
+    {
+        protected SqliteBridgeDataAdapter(TCommand selectCommand)
+        {
+            SelectCommand = selectCommand;
+        }
+
+        public new TCommand SelectCommand { get => (TCommand)base.SelectCommand; set => base.SelectCommand = value; }
+        public new TCommand InsertCommand { get => (TCommand)base.InsertCommand; set => base.InsertCommand = value; }
     }
 
     /// <summary>
     /// Builds INSERT, UPDATE and DELETE from the SELECT's column metadata (base table, key, base
     /// column names) as SQLite reports it through derived tables.
     /// </summary>
-    public abstract class SqliteBridgeCommandBuilder : DbCommandBuilder
+    public abstract class SqliteBridgeCommandBuilder<TCommand> : DbCommandBuilder where TCommand : SqliteBridgeCommand
     {
-        protected SqliteBridgeCommandBuilder(SqliteBridgeDataAdapter adapter)
+        protected SqliteBridgeCommandBuilder(SqliteBridgeDataAdapter<TCommand> adapter)
         {
             QuotePrefix = "[";
             QuoteSuffix = "]";
             DataAdapter = adapter;
         }
+
+        public new TCommand GetInsertCommand() => (TCommand)base.GetInsertCommand();
 
         protected override void ApplyParameterInfo(DbParameter parameter, DataRow row, StatementType statementType, bool whereClause) { }
         protected override string GetParameterName(int parameterOrdinal) => "@p" + parameterOrdinal;

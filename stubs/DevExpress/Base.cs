@@ -79,45 +79,9 @@ namespace DevExpress.Utils
 
         public event EventHandler Changed;
 
-        public AppearanceObject Clone()
-        {
-            var copy = new AppearanceObject { backColor = backColor, foreColor = foreColor, font = font };
-            copy.Options.UseBackColor = Options.UseBackColor;
-            copy.Options.UseForeColor = Options.UseForeColor;
-            copy.Options.UseFont = Options.UseFont;
-            copy.Options.UseTextOptions = Options.UseTextOptions;
-            copy.TextOptions.HAlignment = TextOptions.HAlignment;
-            copy.TextOptions.VAlignment = TextOptions.VAlignment;
-            copy.TextOptions.WordWrap = TextOptions.WordWrap;
-            copy.TextOptions.Trimming = TextOptions.Trimming;
-            return copy;
-        }
-
         public void DrawString(GraphicsCache cache, string text, Rectangle bounds)
         {
-            var format = new StringFormat
-            {
-                Alignment = ToAlignment(TextOptions.HAlignment, StringAlignment.Near),
-                LineAlignment = ToAlignment(TextOptions.VAlignment == VertAlignment.Top ? HorzAlignment.Near
-                    : TextOptions.VAlignment == VertAlignment.Bottom ? HorzAlignment.Far : HorzAlignment.Center, StringAlignment.Center)
-            };
-            if (TextOptions.WordWrap != WordWrap.Wrap) format.FormatFlags |= StringFormatFlags.NoWrap;
-            if (TextOptions.Trimming == Trimming.EllipsisCharacter) format.Trimming = StringTrimming.EllipsisCharacter;
-            using (var brush = new SolidBrush(ForeColor.IsEmpty ? Color.Black : ForeColor))
-            {
-                cache.Graphics.DrawString(text ?? "", Font ?? Control.DefaultFont, brush, bounds, format);
-            }
-        }
-
-        private static StringAlignment ToAlignment(HorzAlignment alignment, StringAlignment fallback)
-        {
-            switch (alignment)
-            {
-                case HorzAlignment.Near: return StringAlignment.Near;
-                case HorzAlignment.Center: return StringAlignment.Center;
-                case HorzAlignment.Far: return StringAlignment.Far;
-                default: return fallback;
-            }
+            XtraGrid.Views.Grid.ViewInfo.GridPaint.DrawText(cache.Graphics, text, this, bounds, HorzAlignment.Near);
         }
     }
 
@@ -312,7 +276,6 @@ namespace DevExpress.XtraEditors
         }
 
         public virtual void ShowPopup() { }
-        public virtual void ClosePopup() { }
     }
 }
 

@@ -76,11 +76,7 @@ namespace DevExpressGridCRUD.Tests
             using (var boxes = new MessageBoxes())
             using (var host = new Form())
             {
-                var grid = new Grid { Dock = DockStyle.Fill };
-                host.Controls.Add(grid);
-                Ui.Show(host);
-                Ui.FreshDatabases();
-                grid.ConnectionString = "Server=localhost;Database=goldenbase;User Id=sa;Password=x;";
+                var grid = Ui.HostedGrid(host, "Server=localhost;Database=goldenbase;User Id=sa;Password=x;");
                 grid.AddColumn("phi_id", "phi_id", "Number", null, false, true);
                 grid.AddColumn("phi_pooltable_id", "phi_pooltable_id", "Number", null, true, false, "", "", 2);
                 grid.AddColumn("phi_comments", "phi_comments", "Text");

@@ -99,13 +99,7 @@ namespace DevExpressGridCRUD.Tests
                 using (form)
                 {
                     var matching = Ui.Query("goldenbase.mdf", "SELECT pol_id FROM pooltable WHERE pol_mobile LIKE '6944%'");
-                    view.FocusedRowHandle = GridControl.AutoFilterRowHandle;
-                    view.FocusedColumn = view.Columns["pol_mobile"];
-                    view.ShowEditor();
-                    Ui.Pump(() => view.ActiveEditor != null);
-                    view.ActiveEditor.IsModified = true;
-                    view.ActiveEditor.EditValue = "6944";
-                    Ui.Call(view.ActiveEditor, "OnKeyDown", new KeyEventArgs(Keys.Enter));
+                    SearchSortPageTests.FilterAndEnter(view, "pol_mobile", "6944");
                     Ui.Pump(() => view.RowCount == matching.Count && PageLabel(form) == $"Page 1 of 1 (Records: {matching.Count})");
                     view = (GridView)Ui.Field(form, "gridView1");
                     Assert.StartsWith("6944", view.GetRowCellValue(0, "pol_mobile").ToString());

@@ -12,9 +12,8 @@ namespace DevExpressGridCRUD.Tests
     public class SearchSortPageTests
     {
         /// <summary>Types a value into a filter-row cell as the user does and presses Enter in its editor.</summary>
-        internal static void FilterAndEnter(Grid grid, string field, object value)
+        internal static void FilterAndEnter(DevExpress.XtraGrid.Views.Grid.GridView view, string field, object value)
         {
-            var view = grid.GridView;
             view.FocusedRowHandle = GridControl.AutoFilterRowHandle;
             view.FocusedColumn = view.Columns[field];
             view.ShowEditor();
@@ -46,7 +45,7 @@ namespace DevExpressGridCRUD.Tests
                 {
                     var all = Ui.Query("goldenbase.mdb", "SELECT pol_id FROM pooltable WHERE pol_id > 0");
                     var matching = Ui.Query("goldenbase.mdb", "SELECT pol_id FROM pooltable WHERE pol_mobile LIKE '6944%'");
-                    FilterAndEnter(master, "pol_mobile", "6944");
+                    FilterAndEnter(master.GridView, "pol_mobile", "6944");
                     Ui.Pump(() => master.GridView.RowCount == matching.Count);
                     Assert.Equal($"Page 1 of 1 ({matching.Count} rows)", StartAndBrowseTests.PageLabel(master));
                     Assert.StartsWith("6944", master.GridView.GetRowCellValue(0, "pol_mobile").ToString());
@@ -129,11 +128,7 @@ namespace DevExpressGridCRUD.Tests
             using (new MessageBoxes())
             using (var host = new Form())
             {
-                var grid = new Grid { Dock = DockStyle.Fill };
-                host.Controls.Add(grid);
-                Ui.Show(host);
-                Ui.FreshDatabases();
-                grid.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + System.IO.Path.Combine(Ui.BaseDir, "goldenbase.mdb") + ";";
+                var grid = Ui.HostedGrid(host, "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + System.IO.Path.Combine(Ui.BaseDir, "goldenbase.mdb") + ";");
                 grid.AddColumn("pos_id", "pos_id", "Number", null, false, true);
                 grid.AddColumn("pos_name", "pos_name", "Text");
                 grid.AddColumn("pos_show_positive", "pos_show_positive", "Bit");
@@ -153,11 +148,7 @@ namespace DevExpressGridCRUD.Tests
             using (new MessageBoxes())
             using (var host = new Form())
             {
-                var grid = new Grid { Dock = DockStyle.Fill };
-                host.Controls.Add(grid);
-                Ui.Show(host);
-                Ui.FreshDatabases();
-                grid.ConnectionString = "Server=localhost;Database=goldenbase;User Id=sa;Password=x;";
+                var grid = Ui.HostedGrid(host, "Server=localhost;Database=goldenbase;User Id=sa;Password=x;");
                 grid.AddColumn("phi_id", "phi_id", "Number", null, false, true);
                 grid.AddColumn("phi_pooltable_id", "phi_pooltable_id", "Number");
                 grid.AddColumn("phi_date", "phi_date", "Date");

@@ -159,9 +159,6 @@ namespace DevExpress.XtraEditors.Controls
 
     public class CloseUpEventArgs : EventArgs
     {
-        public CloseUpEventArgs(object value) { Value = value; }
-        public object Value { get; set; }
-        public bool AcceptValue { get; set; } = true;
     }
 
     public delegate void CloseUpEventHandler(object sender, CloseUpEventArgs e);

@@ -43,16 +43,14 @@ namespace DevExpress.XtraGrid.Views.Base
 
     public class CellValueChangedEventArgs : EventArgs
     {
-        public CellValueChangedEventArgs(int rowHandle, GridColumn column, object value)
+        public CellValueChangedEventArgs(int rowHandle, GridColumn column)
         {
             RowHandle = rowHandle;
             Column = column;
-            Value = value;
         }
 
         public int RowHandle { get; }
         public GridColumn Column { get; }
-        public object Value { get; }
     }
 
     public class FocusedRowChangedEventArgs : EventArgs
@@ -84,8 +82,6 @@ namespace DevExpress.XtraGrid.Views.Base
 
     public class RowFilterEventArgs : EventArgs
     {
-        public RowFilterEventArgs(int listSourceRow) { ListSourceRow = listSourceRow; }
-        internal int ListSourceRow { get; }
         public bool Visible { get; set; }
         public bool Handled { get; set; }
     }
@@ -94,15 +90,13 @@ namespace DevExpress.XtraGrid.Views.Base
 
     public class CustomColumnDisplayTextEventArgs : EventArgs
     {
-        public CustomColumnDisplayTextEventArgs(int rowHandle, GridColumn column, object value, string displayText)
+        public CustomColumnDisplayTextEventArgs(GridColumn column, object value, string displayText)
         {
-            RowHandle = rowHandle;
             Column = column;
             Value = value;
             DisplayText = displayText;
         }
 
-        internal int RowHandle { get; }
         public GridColumn Column { get; }
         public object Value { get; }
         public string DisplayText { get; set; }
@@ -172,15 +166,13 @@ namespace DevExpress.XtraGrid.Views.Grid
     /// <summary>Lets a handler change one cell's appearance before it is painted.</summary>
     public class RowCellStyleEventArgs : EventArgs
     {
-        internal RowCellStyleEventArgs(int rowHandle, GridColumn column, AppearanceObject appearance)
+        internal RowCellStyleEventArgs(int rowHandle, AppearanceObject appearance)
         {
             RowHandle = rowHandle;
-            Column = column;
             Appearance = appearance;
         }
 
         public int RowHandle { get; }
-        public GridColumn Column { get; }
         public AppearanceObject Appearance { get; }
     }
 

@@ -89,7 +89,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             if (a.BackColor.IsEmpty) a.BackColor = skin.BackColor;
             if (a.ForeColor.IsEmpty) a.ForeColor = IsDark(a.BackColor) ? Color.White : Color.Black;
             if (a.Font == null) a.Font = GridFont;
-            RowCellStyle?.Invoke(this, new RowCellStyleEventArgs(rowHandle, column, a));
+            RowCellStyle?.Invoke(this, new RowCellStyleEventArgs(rowHandle, a));
 
             bool focused = gridControl != null && gridControl.ContainsFocus;
             bool filterRow = rowHandle == GridControl.AutoFilterRowHandle;

@@ -185,7 +185,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         private bool IsListRowVisible(int listIndex, List<FieldCriteria> conditions)
         {
-            var e = new RowFilterEventArgs(listIndex) { Visible = true };
+            var e = new RowFilterEventArgs { Visible = true };
             CustomRowFilter?.Invoke(this, e);
             if (e.Handled) return e.Visible;
             object item = list[listIndex];
@@ -338,7 +338,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 activeEditor.IsModified = false;
             }
             InvalidateRow(rowHandle);
-            if (column != null) CellValueChanged?.Invoke(this, new CellValueChangedEventArgs(rowHandle, column, converted));
+            if (column != null) CellValueChanged?.Invoke(this, new CellValueChangedEventArgs(rowHandle, column));
         }
 
         /// <summary>Converts an editor's value to the field's type: "" and null become DBNull (tables) or null.</summary>
@@ -395,7 +395,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             }
             if (CustomColumnDisplayText != null)
             {
-                var e = new CustomColumnDisplayTextEventArgs(rowHandle, column, value, text);
+                var e = new CustomColumnDisplayTextEventArgs(column, value, text);
                 CustomColumnDisplayText(this, e);
                 text = e.DisplayText;
             }
@@ -766,7 +766,6 @@ namespace DevExpress.XtraGrid.Views.Grid
                     info.RowHandle = HandleOf(hit.RowIndex);
                     info.InRow = info.RowHandle != GridControl.InvalidRowHandle;
                     info.InRowCell = info.InRow && hit.Type == DataGridViewHitTestType.Cell && column != null;
-                    info.InRowIndicator = info.InRow && hit.Type == DataGridViewHitTestType.RowHeader;
                     info.Column = info.InRowCell ? column : null;
                     break;
                 default:

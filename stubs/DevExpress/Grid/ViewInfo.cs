@@ -15,23 +15,18 @@ namespace DevExpress.XtraGrid.Views.Grid.ViewInfo
         public bool InColumnPanel { get; internal set; }
         public bool InRow { get; internal set; }
         public bool InRowCell { get; internal set; }
-        internal bool InRowIndicator { get; set; }
         public int RowHandle { get; internal set; } = GridControl.InvalidRowHandle;
         public GridColumn Column { get; internal set; }
     }
 
     public class GridCellInfo
     {
-        internal GridCellInfo(int rowHandle, GridColumn column, Rectangle bounds, AppearanceObject appearance)
+        internal GridCellInfo(Rectangle bounds, AppearanceObject appearance)
         {
-            RowHandle = rowHandle;
-            Column = column;
             Bounds = bounds;
             Appearance = appearance;
         }
 
-        internal int RowHandle { get; }
-        internal GridColumn Column { get; }
         public Rectangle Bounds { get; }
         public AppearanceObject Appearance { get; }
     }
@@ -111,7 +106,7 @@ namespace DevExpress.XtraGrid.Views.Grid.ViewInfo
         public GridCellInfo GetGridCellInfo(int rowHandle, GridColumn column)
         {
             Rectangle bounds = view.GetCellBounds(rowHandle, column);
-            return bounds.IsEmpty ? null : new GridCellInfo(rowHandle, column, bounds, view.GetCellAppearance(rowHandle, column));
+            return bounds.IsEmpty ? null : new GridCellInfo(bounds, view.GetCellAppearance(rowHandle, column));
         }
     }
 
