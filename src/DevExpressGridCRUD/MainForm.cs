@@ -241,8 +241,8 @@ namespace DevExpressGridCRUD
             schemaGridControl.DataSource = schemaDefinitionList;
 
 
-            // The panel is resized to end 20px below the schema grid, so with Top 230 and Height
-            // 300 it comes out at 550.
+            // The filter-row editor inputs start 20px below the schema grid, so with Top 230 and
+            // Height 300 they start at 550; the panel is resized again to end below them.
             connectionPanel.Height = schemaGridControl.Top + schemaGridControl.Height + 20; // base height + extra space
 
             // Filter-row editor mappings: field name, editor type and its SQL or "id=name" source
@@ -534,10 +534,9 @@ namespace DevExpressGridCRUD
                 string sort = GetCurrentSort();
                 await LoadDataAsync(filter, sort);
             };
-            // Next and Previous reload with an empty filter, so the LoadDataAsync fallback gives
-            // sortColumn but any SQL filter is not applied on these pages.
-            btnNext.Click += async (s, e) => { if (currentPage < totalPages - 1) currentPage++; await LoadDataAsync("", ""); };
-            btnPrev.Click += async (s, e) => { if (currentPage > 0) currentPage--; await LoadDataAsync("", ""); };
+            // Next and Previous reload with the current filter and sort, as Refresh does.
+            btnNext.Click += async (s, e) => { if (currentPage < totalPages - 1) currentPage++; await LoadDataAsync(GetCurrentFilter(), GetCurrentSort()); };
+            btnPrev.Click += async (s, e) => { if (currentPage > 0) currentPage--; await LoadDataAsync(GetCurrentFilter(), GetCurrentSort()); };
             btnExportExcel.Click += BtnExportExcel_Click;
             btnExportPDF.Click += BtnExportPDF_Click;
             panelBottom.Controls.AddRange(new Control[] { btnAdd, btnDelete, btnSave, btnRefresh, btnNext, btnPrev, btnExportExcel, btnExportPDF, lblPageInfo });
@@ -611,10 +610,9 @@ namespace DevExpressGridCRUD
 
             // Sorting logic
             string currentColumn = column.FieldName;
-            // This is a prefix test, so a column whose name starts another column's name also
-            // counts as sorted, for example "pos" against "pos_id ASC". It also throws if
-            // sortColumn is null.
-            bool isCurrentSorted = sortColumn.StartsWith(currentColumn);
+            // The whole field name before the direction is compared, so "pos" does not count as
+            // sorted against "pos_id ASC". It throws if sortColumn is null.
+            bool isCurrentSorted = sortColumn.Split(' ')[0] == currentColumn;
             bool isDescending = sortColumn.Contains("DESC");
 
             // Clicking a new column sorts ascending. Clicking the current column flips between ASC
@@ -1231,10 +1229,10 @@ namespace DevExpressGridCRUD
         }
         private string GetCurrentSort()
         {
-            // SortInfo is empty while AllowSort is off, so this usually returns the Order By
-            // textbox and not the sort chosen by header clicks.
+            // SortInfo is empty while AllowSort is off, so this returns the sort chosen by header
+            // clicks, which starts from the Order By textbox.
             if (gridView1.SortInfo.Count == 0)
-                return txtOrderBy.Text.Trim(); // Fallback to client default
+                return sortColumn; // Header sort, else the client default
 
             List<string> sortFields = new List<string>();
 

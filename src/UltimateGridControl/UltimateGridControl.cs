@@ -1764,9 +1764,10 @@ namespace UltimateGridControl
 
             string fieldName = column.FieldName;
 
-            // Matched by prefix, and the direction is read from the presence of "DESC". SortField
-            // must already be non-null, which ConnectAndLoadAsync sets from orderBy.
-            bool isSameColumn = SortField.StartsWith(fieldName);
+            // Matched by the whole field name before the direction, and the direction is read from
+            // the presence of "DESC". SortField must already be non-null, which
+            // ConnectAndLoadAsync sets from orderBy.
+            bool isSameColumn = SortField.Split(' ')[0] == fieldName;
             bool isDescending = SortField.Contains("DESC");
 
             // 🔥 Direct toggle between sorts — no unsorted state
@@ -2330,9 +2331,10 @@ namespace UltimateGridControl
                 if (isAccess)
                 {
                     // Access has no OFFSET, so paging is built from nested TOP queries. The inner
-                    // query takes enough rows to reach the end of the requested page. Example:
-                    // page index 2 with PageSize 50 gives skip 100, so the inner query takes TOP
-                    // 150 and the outer takes TOP 50.
+                    // query takes enough rows to reach the end of the requested page, the middle
+                    // one takes the page's rows from its end, and the outer one restores the order.
+                    // Example: page index 2 with PageSize 50 gives skip 100, so the inner query
+                    // takes TOP 150 and the middle takes TOP 50.
                     int skip = currentPage * PageSize;
                     // This rebuilds sql from baseQuery, discarding the AND/ORDER BY text added
                     // above. The filter is applied as a fresh WHERE on the derived table, and the
@@ -2348,9 +2350,10 @@ namespace UltimateGridControl
                     if (!string.IsNullOrEmpty(filter))
                         sql += $" WHERE {filter}";
 
-                    // Both inner and outer ORDER BY use SortField, so SortField must be a valid
-                    // non-empty order expression on Access.
-                    sql += $" ORDER BY {SortField}) AS InnerQ ORDER BY {reverseSort}) AS OuterQ ORDER BY {SortField}";
+                    // All three ORDER BYs use SortField and then the key column, reversed in the
+                    // middle one, so rows that tie on SortField keep one order and fall on one page.
+                    // SortField must be a valid non-empty order expression on Access.
+                    sql += $" ORDER BY {SortField}, {PrimaryKeyFieldName}) AS InnerQ ORDER BY {reverseSort}, {PrimaryKeyFieldName} DESC) AS OuterQ ORDER BY {SortField}, {PrimaryKeyFieldName}";
                 }
                 else
                 {

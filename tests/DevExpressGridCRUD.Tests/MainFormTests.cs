@@ -108,7 +108,7 @@ namespace DevExpressGridCRUD.Tests
         }
 
         [Fact]
-        public void NextShowsTheSecondThousand()
+        public void NextShowsTheSecondThousandOfTheFilteredRows()
         {
             using (new MessageBoxes())
             {
@@ -116,14 +116,37 @@ namespace DevExpressGridCRUD.Tests
                 using (form)
                 {
                     for (int i = 0; i < 1100; i++)
-                        Ui.Query("goldenbase.mdf", $"INSERT INTO pooltable (pol_mobile) VALUES ('69{i:00000000}')");
-                    int total = Ui.Query("goldenbase.mdf", "SELECT pol_id FROM pooltable").Count;
-                    Press(form, "Refresh");
-                    Ui.Pump(() => PageLabel(form) == $"Page 1 of 2 (Records: {total})");
+                        Ui.Query("goldenbase.mdf", $"INSERT INTO pooltable (pol_mobile) VALUES ('690{i:0000000}')");
+                    int matching = Ui.Query("goldenbase.mdf", "SELECT pol_id FROM pooltable WHERE pol_mobile LIKE '690%'").Count;
+                    SearchSortPageTests.FilterAndEnter(view, "pol_mobile", "690");
+                    Ui.Pump(() => PageLabel(form) == $"Page 1 of 2 (Records: {matching})");
                     Press(form, "Next");
                     Ui.Pump(() => PageLabel(form).StartsWith("Page 2"));
-                    Assert.Equal(total - 1000, view.RowCount);
+                    Assert.Equal($"Page 2 of 2 (Records: {matching})", PageLabel(form));
+                    Assert.Equal(matching - 1000, view.RowCount);
                     Assert.Equal("1001", view.GetRowCellValue(0, "RowNum").ToString());
+                    Assert.All(Enumerable.Range(0, view.RowCount), i => Assert.StartsWith("690", view.GetRowCellValue(i, "pol_mobile").ToString()));
+                }
+            }
+        }
+
+        [Fact]
+        public void HeaderSortStaysThroughTheFilterRow()
+        {
+            using (new MessageBoxes())
+            {
+                var (form, view) = ConnectAndLoad();
+                using (form)
+                {
+                    var mobiles = Ui.Query("goldenbase.mdf", "SELECT pol_mobile FROM pooltable WHERE pol_mobile LIKE '69%' ORDER BY pol_mobile DESC").Select(r => r[0].ToString());
+                    for (int click = 0; click < 2; click++)
+                    {
+                        Ui.Call(form, "HandleColumnSorting", view.Columns["pol_mobile"]);
+                        Ui.Pump(() => !(bool)Ui.Field(form, "isLoading"));
+                    }
+                    SearchSortPageTests.FilterAndEnter(view, "pol_mobile", "69");
+                    Ui.Pump(() => PageLabel(form) == $"Page 1 of 1 (Records: {mobiles.Count()})");
+                    Assert.Equal(string.Join(",", mobiles), string.Join(",", Enumerable.Range(0, view.RowCount).Select(i => view.GetRowCellValue(i, "pol_mobile"))));
                 }
             }
         }

@@ -66,11 +66,13 @@ namespace DevExpressGridCRUD.Tests
                 var (form, master, detail) = StartAndBrowseTests.OpenTestForm();
                 using (form)
                 {
-                    var mobiles = Ui.Query("goldenbase.mdb", "SELECT pol_mobile FROM pooltable WHERE pol_id > 0").Select(r => r[0].ToString()).ToList();
-                    ClickHeader(master, "pol_mobile");
-                    Ui.Pump(() => master.SortField == "pol_mobile ASC" && Ids(master, "pol_mobile") == string.Join(",", mobiles.OrderBy(m => m, StringComparer.Ordinal)));
-                    ClickHeader(master, "pol_mobile");
-                    Ui.Pump(() => master.SortField == "pol_mobile DESC" && Ids(master, "pol_mobile") == string.Join(",", mobiles.OrderByDescending(m => m, StringComparer.Ordinal)));
+                    var sectors = Ui.Query("goldenbase.mdb", "SELECT pol_sector FROM pooltable WHERE pol_id > 0 ORDER BY pol_sector").Select(r => r[0].ToString()).ToList();
+                    ClickHeader(master, "pol_sector2");
+                    Ui.Pump(() => master.SortField == "pol_sector2 ASC");
+                    ClickHeader(master, "pol_sector");
+                    Ui.Pump(() => master.SortField == "pol_sector ASC" && Ids(master, "pol_sector") == string.Join(",", sectors));
+                    ClickHeader(master, "pol_sector");
+                    Ui.Pump(() => master.SortField == "pol_sector DESC" && Ids(master, "pol_sector") == string.Join(",", Enumerable.Reverse(sectors)));
                 }
             }
         }
@@ -103,11 +105,12 @@ namespace DevExpressGridCRUD.Tests
                 using (form)
                 {
                     int existing = Ui.Query("goldenbase.mdb", "SELECT pol_id FROM pooltable").Count;
-                    for (int i = existing; i < 120; i++)
-                        Ui.Query("goldenbase.mdb", $"INSERT INTO pooltable (pol_mobile, pol_afm) VALUES ('69000{i:00000}', '123456783')");
-                    var ids = Ui.Query("goldenbase.mdb", "SELECT pol_id FROM pooltable ORDER BY pol_id").Select(r => r[0].ToString()).ToList();
-                    Ui.Run(() => master.RefreshGridAsync());
-                    Assert.Equal("Page 1 of 3 (120 rows)", StartAndBrowseTests.PageLabel(master));
+                    for (int i = existing; i < 126; i++)
+                        Ui.Query("goldenbase.mdb", $"INSERT INTO pooltable (pol_mobile, pol_afm, pol_sector) VALUES ('69000{i:00000}', '123456783', {i % 3 + 1})");
+                    var ids = Ui.Query("goldenbase.mdb", "SELECT pol_id FROM pooltable ORDER BY pol_sector, pol_id").Select(r => r[0].ToString()).ToList();
+                    ClickHeader(master, "pol_sector");
+                    Ui.Pump(() => StartAndBrowseTests.PageLabel(master) == "Page 1 of 3 (126 rows)");
+                    Assert.Equal(string.Join(",", ids.Take(50)), Ids(master, "pol_id"));
 
                     var next = Ui.Find<ToolStrip>(master).SelectMany(t => t.Items.OfType<ToolStripButton>()).First(b => b.ToolTipText == "Next");
                     next.PerformClick();
@@ -152,12 +155,16 @@ namespace DevExpressGridCRUD.Tests
                 grid.AddColumn("phi_id", "phi_id", "Number", null, false, true);
                 grid.AddColumn("phi_pooltable_id", "phi_pooltable_id", "Number");
                 grid.AddColumn("phi_date", "phi_date", "Date");
+                grid.PageSize = 2;
                 Ui.Run(() => grid.ConnectAndLoadAsync(grid.ConnectionString, "pooltablehistory", "phi_id"));
                 var day = Ui.Query("goldenbase.mdf", "SELECT phi_id FROM pooltablehistory WHERE phi_date LIKE '2024-03-25%' ORDER BY phi_id");
 
                 grid.GridView.SetRowCellValue(GridControl.AutoFilterRowHandle, "phi_date", new DateTime(2024, 3, 25));
                 Ui.Run(() => grid.RefreshGridAsync());
-                Assert.Equal(string.Join(",", day.Select(r => r[0])), Ids(grid, "phi_id"));
+                Assert.Equal(string.Join(",", day.Take(2).Select(r => r[0])), Ids(grid, "phi_id"));
+                EditSaveTests.Press(grid, "Next");
+                Ui.Pump(() => StartAndBrowseTests.PageLabel(grid) == $"Page 2 of 2 ({day.Count} rows)");
+                Assert.Equal(string.Join(",", day.Skip(2).Select(r => r[0])), Ids(grid, "phi_id"));
             }
         }
     }
