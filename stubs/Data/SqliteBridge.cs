@@ -151,6 +151,12 @@ namespace System.Data.SqliteBridge
                 char c = pattern[i];
                 if (!string.IsNullOrEmpty(escape) && c == escape[0] && i + 1 < pattern.Length)
                     rx.Append(Regex.Escape(pattern[++i].ToString()));
+                else if (c == '[' && i + 2 < pattern.Length && pattern[i + 2] == ']')
+                {
+                    // [x] stands for the character x itself, as in Jet and SQL Server
+                    rx.Append(Regex.Escape(pattern[i + 1].ToString()));
+                    i += 2;
+                }
                 else
                     rx.Append(c == '%' ? ".*" : c == '_' ? "." : Regex.Escape(c.ToString()));
             }

@@ -26,7 +26,6 @@ namespace DevExpress.Utils
     public class AppearanceOptions
     {
         public bool UseBackColor { get; set; }
-        public bool UseForeColor { get; set; }
         public bool UseFont { get; set; }
         public bool UseTextOptions { get; set; }
     }
@@ -68,7 +67,7 @@ namespace DevExpress.Utils
         public Color ForeColor
         {
             get => foreColor;
-            set { foreColor = value; Options.UseForeColor = !value.IsEmpty; Changed?.Invoke(this, EventArgs.Empty); }
+            set { foreColor = value; Changed?.Invoke(this, EventArgs.Empty); }
         }
 
         public Font Font

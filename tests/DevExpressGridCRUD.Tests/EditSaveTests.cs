@@ -148,11 +148,58 @@ namespace DevExpressGridCRUD.Tests
                 var (form, master, detail) = StartAndBrowseTests.OpenTestForm();
                 using (form)
                 {
-                    detail.GridView.SetRowCellValue(0, "phi_comments", "αλλαγή");
-                    master.GridView.FocusedRowHandle = 1;
+                    detail.GridView.FocusedColumn = detail.GridView.Columns["phi_comments"];
+                    detail.GridView.ShowEditor();
+                    Ui.Pump(() => detail.GridView.ActiveEditor != null && detail.GridView.ActiveEditor.ContainsFocus);
+                    Ui.Find<TextBox>(detail.GridView.ActiveEditor).Single().Text = "αλλαγή";
+                    ClickCell(master, 1, "pol_mobile");
                     Ui.Pump(() => boxes.Texts.Count == 1 && master.GridView.FocusedRowHandle == 0);
                     Assert.Contains("unsaved changes in the detail grid", boxes.Texts[0]);
-                    Assert.True(detail.HasPendingChanges());
+                    Assert.Equal("αλλαγή", detail.GridView.GetRowCellValue(0, "phi_comments"));
+                }
+            }
+        }
+
+        [Fact]
+        public void EnterInAMemoCellStartsANewLine()
+        {
+            using (new MessageBoxes())
+            {
+                var (form, master, detail) = StartAndBrowseTests.OpenTestForm();
+                using (form)
+                {
+                    var view = master.GridView;
+                    view.FocusedColumn = view.Columns["pol_comments"];
+                    view.ShowEditor();
+                    Ui.Pump(() => view.ActiveEditor is MemoEdit && view.ActiveEditor.ContainsFocus);
+                    var box = Ui.Find<TextBox>(view.ActiveEditor).Single();
+                    box.Text = "line 1";
+                    Ui.Call(box, "OnKeyDown", new KeyEventArgs(Keys.Enter));
+                    Ui.Wait(100);
+                    Assert.NotNull(view.ActiveEditor);
+                    box.Text = "line 1\nline 2";
+                    view.CloseEditor();
+                    Assert.Equal("line 1\nline 2", view.GetRowCellValue(0, "pol_comments"));
+                }
+            }
+        }
+
+        [Fact]
+        public void PickedBasicColourIsStoredByItsValue()
+        {
+            using (new MessageBoxes())
+            {
+                var (form, master, detail) = StartAndBrowseTests.OpenTestForm();
+                using (form)
+                using (Ui.WhenShown<Form>(dialog =>
+                {
+                    if (dialog.GetType().Name != "DialogForm" || !(Ui.Field(dialog, "owner") is ColorDialog colors)) return;
+                    colors.Color = System.Drawing.Color.Red;
+                    Ui.Find<Button>(dialog).First(b => b.Text == "OK").PerformClick();
+                }))
+                {
+                    ClickCell(master, 0, "pol_color");
+                    Ui.Pump(() => "#FF0000".Equals(master.GridView.GetRowCellValue(0, "pol_color")));
                 }
             }
         }

@@ -58,6 +58,31 @@ namespace DevExpressGridCRUD.Tests
         }
 
         [Fact]
+        public void ExportedCheckBoxColumnsHoldTheirValues()
+        {
+            string xlsx = Path.Combine(Path.GetTempPath(), "bit-export.xlsx");
+            File.Delete(xlsx);
+            using (var boxes = new MessageBoxes())
+            using (var host = new Form())
+            {
+                var grid = Ui.HostedGrid(host, "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + Path.Combine(Ui.BaseDir, "goldenbase.mdb") + ";");
+                grid.AddColumn("pos_id", "pos_id", "Number", null, false, true);
+                grid.AddColumn("pos_show_positive", "pos_show_positive", "Bit");
+                Ui.Run(() => grid.ConnectAndLoadAsync(grid.ConnectionString, "poolstatus", "pos_id"));
+                using (Ui.AnswerFileDialogs(xlsx))
+                {
+                    EditSaveTests.Press(grid, "Export to Excel");
+                    Ui.Pump(() => boxes.Texts.Contains("Exported to Excel!"));
+                }
+                string sheet;
+                using (var zip = ZipFile.OpenRead(xlsx))
+                    sheet = string.Concat(zip.Entries.Where(e => e.FullName.StartsWith("xl/")).Select(e => new StreamReader(e.Open()).ReadToEnd()));
+                Assert.Contains(">True<", sheet);
+                Assert.Contains(">False<", sheet);
+            }
+        }
+
+        [Fact]
         public void SavedPreferencesAreStoredAndAppliedOnTheNextLoad()
         {
             using (new MessageBoxes())

@@ -44,11 +44,11 @@ namespace DevExpressGridCRUD.Tests
                 using (form)
                 {
                     var all = Ui.Query("goldenbase.mdb", "SELECT pol_id FROM pooltable WHERE pol_id > 0");
-                    var matching = Ui.Query("goldenbase.mdb", "SELECT pol_id FROM pooltable WHERE pol_mobile LIKE '6944%'");
-                    FilterAndEnter(master.GridView, "pol_mobile", "6944");
-                    Ui.Pump(() => master.GridView.RowCount == matching.Count);
-                    Assert.Equal($"Page 1 of 1 ({matching.Count} rows)", StartAndBrowseTests.PageLabel(master));
-                    Assert.StartsWith("6944", master.GridView.GetRowCellValue(0, "pol_mobile").ToString());
+                    Ui.Query("goldenbase.mdb", "UPDATE pooltable SET pol_comments = 'a[1]*b' WHERE pol_id = 3");
+                    FilterAndEnter(master.GridView, "pol_comments", "a[1]*");
+                    Ui.Pump(() => master.GridView.RowCount == 1);
+                    Assert.Equal("Page 1 of 1 (1 rows)", StartAndBrowseTests.PageLabel(master));
+                    Assert.Equal("a[1]*b", master.GridView.GetRowCellValue(0, "pol_comments"));
 
                     master.ClearSearchRow();
                     Assert.Null(master.GridView.ActiveFilterCriteria);

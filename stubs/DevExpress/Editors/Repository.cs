@@ -283,8 +283,6 @@ namespace DevExpress.XtraEditors.Repository
     {
         public override BaseEdit CreateEditor() => new CheckEdit(this);
 
-        public override string GetDisplayText(object value) => "";
-
         /// <summary>Paints a check box in the middle of the cell.</summary>
         public override bool DrawCell(Graphics graphics, Rectangle bounds, object value)
         {

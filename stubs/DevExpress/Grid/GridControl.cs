@@ -117,8 +117,10 @@ namespace DevExpress.XtraGrid
             mainView?.Invalidate();
         }
 
+        /// <summary>A grid that loses the focus posts its open editor's value and closes it.</summary>
         protected override void OnLeave(EventArgs e)
         {
+            mainView?.CloseEditor();
             base.OnLeave(e);
             mainView?.Invalidate();
         }

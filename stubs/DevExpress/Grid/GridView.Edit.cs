@@ -237,13 +237,15 @@ namespace DevExpress.XtraGrid.Views.Grid
             return list.Count - 1;
         }
 
-        /// <summary>Keys in the editor go to the view's KeyDown first; then Enter posts and closes, Escape cancels.</summary>
+        /// <summary>Keys in the editor go to the view's KeyDown first, but for Enter in a memo, which takes it as a
+        /// new line; then Enter posts and closes, Escape cancels.</summary>
         private void Editor_KeyDown(object sender, KeyEventArgs e)
         {
             if (sender != activeEditor) return;
-            KeyDown?.Invoke(this, e);
+            bool newLine = e.KeyCode == Keys.Enter && activeEditor.ActiveControl is TextBoxBase box && box.Multiline;
+            if (!newLine) KeyDown?.Invoke(this, e);
             if (e.Handled || sender != activeEditor) return;
-            if (e.KeyCode == Keys.Enter && !(activeEditor.ActiveControl is TextBoxBase box && box.Multiline))
+            if (e.KeyCode == Keys.Enter && !newLine)
             {
                 e.SuppressKeyPress = true;
                 Post(() =>
