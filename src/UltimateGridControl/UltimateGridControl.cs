@@ -2332,16 +2332,14 @@ namespace UltimateGridControl
                 {
                     // Access has no OFFSET, so paging is built from nested TOP queries. The inner
                     // query takes enough rows to reach the end of the requested page, the middle
-                    // one takes the page's rows from its end, and the outer one restores the order.
+                    // one takes the page's rows from its end in reverse order (fewer on a partial
+                    // last page), and the outer one restores the SortField order.
                     // Example: page index 2 with PageSize 50 gives skip 100, so the inner query
                     // takes TOP 150 and the middle takes TOP 50.
                     int skip = currentPage * PageSize;
                     // This rebuilds sql from baseQuery, discarding the AND/ORDER BY text added
                     // above. The filter is applied as a fresh WHERE on the derived table, and the
                     // order always comes from SortField, not from the sort argument.
-                    // The middle query takes this page's rows from the end of the inner one in
-                    // reverse order (fewer on a partial last page), and the outer one restores
-                    // the SortField order.
                     string reverseSort = SortField.EndsWith(" DESC", StringComparison.OrdinalIgnoreCase) ? SortField.Substring(0, SortField.Length - 5) + " ASC"
                         : (SortField.EndsWith(" ASC", StringComparison.OrdinalIgnoreCase) ? SortField.Substring(0, SortField.Length - 4) : SortField) + " DESC";
                     sql = $@"SELECT * FROM (SELECT TOP {Math.Max(1, Math.Min(PageSize, totalRows - skip))} * FROM (" +

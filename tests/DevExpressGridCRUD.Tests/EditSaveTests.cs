@@ -17,6 +17,15 @@ namespace DevExpressGridCRUD.Tests
             Ui.Find<ToolStrip>(grid).SelectMany(t => t.Items.OfType<ToolStripButton>()).First(b => b.ToolTipText == toolTip).PerformClick();
         }
 
+        /// <summary>Opens the editor of the focused row's cell in the column and waits until it has the focus.</summary>
+        internal static BaseEdit OpenEditor(DevExpress.XtraGrid.Views.Grid.GridView view, string field)
+        {
+            view.FocusedColumn = view.Columns[field];
+            view.ShowEditor();
+            Ui.Pump(() => view.ActiveEditor != null && view.ActiveEditor.ContainsFocus);
+            return view.ActiveEditor;
+        }
+
         private static void ClickCell(Grid grid, int rowHandle, string field)
         {
             var cell = grid.GridView.GetViewInfo().GetGridCellInfo(rowHandle, grid.GridView.Columns[field]);
@@ -148,10 +157,7 @@ namespace DevExpressGridCRUD.Tests
                 var (form, master, detail) = StartAndBrowseTests.OpenTestForm();
                 using (form)
                 {
-                    detail.GridView.FocusedColumn = detail.GridView.Columns["phi_comments"];
-                    detail.GridView.ShowEditor();
-                    Ui.Pump(() => detail.GridView.ActiveEditor != null && detail.GridView.ActiveEditor.ContainsFocus);
-                    Ui.Find<TextBox>(detail.GridView.ActiveEditor).Single().Text = "αλλαγή";
+                    Ui.Find<TextBox>(OpenEditor(detail.GridView, "phi_comments")).Single().Text = "αλλαγή";
                     ClickCell(master, 1, "pol_mobile");
                     Ui.Pump(() => boxes.Texts.Count == 1 && master.GridView.FocusedRowHandle == 0);
                     Assert.Contains("unsaved changes in the detail grid", boxes.Texts[0]);
@@ -169,10 +175,7 @@ namespace DevExpressGridCRUD.Tests
                 using (form)
                 {
                     var view = master.GridView;
-                    view.FocusedColumn = view.Columns["pol_comments"];
-                    view.ShowEditor();
-                    Ui.Pump(() => view.ActiveEditor is MemoEdit && view.ActiveEditor.ContainsFocus);
-                    var box = Ui.Find<TextBox>(view.ActiveEditor).Single();
+                    var box = Ui.Find<TextBox>(Assert.IsType<MemoEdit>(OpenEditor(view, "pol_comments"))).Single();
                     box.Text = "line 1";
                     Ui.Call(box, "OnKeyDown", new KeyEventArgs(Keys.Enter));
                     Ui.Wait(100);
@@ -236,18 +239,12 @@ namespace DevExpressGridCRUD.Tests
                 using (form)
                 {
                     var view = master.GridView;
-                    view.FocusedColumn = view.Columns["pol_sector"];
-                    view.ShowEditor();
-                    Ui.Pump(() => view.ActiveEditor is LookUpEdit);
-                    view.ActiveEditor.IsModified = true;
+                    Assert.IsType<LookUpEdit>(OpenEditor(view, "pol_sector")).IsModified = true;
                     view.ActiveEditor.EditValue = 2;
                     view.CloseEditor();
                     Assert.Equal(DBNull.Value, view.GetRowCellValue(view.FocusedRowHandle, "pol_sublist"));
 
-                    view.FocusedColumn = view.Columns["pol_sublist"];
-                    view.ShowEditor();
-                    Ui.Pump(() => view.ActiveEditor is LookUpEdit);
-                    var list = (DataTable)((LookUpEdit)view.ActiveEditor).Properties.DataSource;
+                    var list = (DataTable)Assert.IsType<LookUpEdit>(OpenEditor(view, "pol_sublist")).Properties.DataSource;
                     Assert.Equal(2, list.Rows.Count);
                     Assert.All(list.Rows.Cast<DataRow>(), r => Assert.Equal("2", r["psl_project_id"].ToString()));
                     view.CloseEditor();

@@ -14,6 +14,13 @@ namespace DevExpressGridCRUD.Tests
     /// <summary>Jobs 11 and 13 and the user settings of job 1: export, preferences and their fallbacks.</summary>
     public class ExportPreferencesTests
     {
+        /// <summary>The text of every part of an .xlsx file's workbook.</summary>
+        private static string SheetText(string xlsx)
+        {
+            using (var zip = ZipFile.OpenRead(xlsx))
+                return string.Concat(zip.Entries.Where(e => e.FullName.StartsWith("xl/")).Select(e => new StreamReader(e.Open()).ReadToEnd()));
+        }
+
         [Fact]
         public void ExportsHoldCaptionsAndRowTextsWithMaskedPasswords()
         {
@@ -41,9 +48,7 @@ namespace DevExpressGridCRUD.Tests
                     }
                     Assert.Equal(password, master.GridView.GetRowCellValue(0, "pol_password"));
 
-                    string sheet;
-                    using (var zip = ZipFile.OpenRead(xlsx))
-                        sheet = string.Concat(zip.Entries.Where(e => e.FullName.StartsWith("xl/")).Select(e => new StreamReader(e.Open()).ReadToEnd()));
+                    string sheet = SheetText(xlsx);
                     var pdfText = Process.Start(new ProcessStartInfo("pdftotext", $"\"{pdf}\" -") { RedirectStandardOutput = true, UseShellExecute = false }).StandardOutput.ReadToEnd();
                     foreach (var text in new[] { sheet, pdfText })
                     {
@@ -65,18 +70,13 @@ namespace DevExpressGridCRUD.Tests
             using (var boxes = new MessageBoxes())
             using (var host = new Form())
             {
-                var grid = Ui.HostedGrid(host, "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + Path.Combine(Ui.BaseDir, "goldenbase.mdb") + ";");
-                grid.AddColumn("pos_id", "pos_id", "Number", null, false, true);
-                grid.AddColumn("pos_show_positive", "pos_show_positive", "Bit");
-                Ui.Run(() => grid.ConnectAndLoadAsync(grid.ConnectionString, "poolstatus", "pos_id"));
+                var grid = SearchSortPageTests.StatusGrid(host);
                 using (Ui.AnswerFileDialogs(xlsx))
                 {
                     EditSaveTests.Press(grid, "Export to Excel");
                     Ui.Pump(() => boxes.Texts.Contains("Exported to Excel!"));
                 }
-                string sheet;
-                using (var zip = ZipFile.OpenRead(xlsx))
-                    sheet = string.Concat(zip.Entries.Where(e => e.FullName.StartsWith("xl/")).Select(e => new StreamReader(e.Open()).ReadToEnd()));
+                string sheet = SheetText(xlsx);
                 Assert.Contains(">True<", sheet);
                 Assert.Contains(">False<", sheet);
             }

@@ -15,12 +15,21 @@ namespace DevExpressGridCRUD.Tests
         internal static void FilterAndEnter(DevExpress.XtraGrid.Views.Grid.GridView view, string field, object value)
         {
             view.FocusedRowHandle = GridControl.AutoFilterRowHandle;
-            view.FocusedColumn = view.Columns[field];
-            view.ShowEditor();
-            Ui.Pump(() => view.ActiveEditor != null);
+            EditSaveTests.OpenEditor(view, field);
             view.ActiveEditor.IsModified = true;
             view.ActiveEditor.EditValue = value;
             Ui.Call(view.ActiveEditor, "OnKeyDown", new KeyEventArgs(Keys.Enter));
+        }
+
+        /// <summary>A shown grid over poolstatus of the Access file, with its Bit column.</summary>
+        internal static Grid StatusGrid(Form host)
+        {
+            var grid = Ui.HostedGrid(host, "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + System.IO.Path.Combine(Ui.BaseDir, "goldenbase.mdb") + ";");
+            grid.AddColumn("pos_id", "pos_id", "Number", null, false, true);
+            grid.AddColumn("pos_name", "pos_name", "Text");
+            grid.AddColumn("pos_show_positive", "pos_show_positive", "Bit");
+            Ui.Run(() => grid.ConnectAndLoadAsync(grid.ConnectionString, "poolstatus", "pos_id"));
+            return grid;
         }
 
         internal static Control DataGrid(Grid grid) => grid.GridControl.Controls.OfType<DataGridView>().Single();
@@ -131,12 +140,7 @@ namespace DevExpressGridCRUD.Tests
             using (new MessageBoxes())
             using (var host = new Form())
             {
-                var grid = Ui.HostedGrid(host, "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + System.IO.Path.Combine(Ui.BaseDir, "goldenbase.mdb") + ";");
-                grid.AddColumn("pos_id", "pos_id", "Number", null, false, true);
-                grid.AddColumn("pos_name", "pos_name", "Text");
-                grid.AddColumn("pos_show_positive", "pos_show_positive", "Bit");
-                Ui.Run(() => grid.ConnectAndLoadAsync(grid.ConnectionString, "poolstatus", "pos_id"));
-
+                var grid = StatusGrid(host);
                 grid.GridView.SetRowCellValue(GridControl.AutoFilterRowHandle, "pos_show_positive", true);
                 grid.GridView.SetRowCellValue(GridControl.AutoFilterRowHandle, "pos_name", "a = True's");
                 string filter = (string)Ui.Call(grid, "GetCurrentFilter");
