@@ -19,7 +19,7 @@ using DevExpress.XtraGrid.Views.Grid;
 public class PreferencesForm : Form
 {
     private UltimateGridControl.UltimateGridControl ultimateGrid;
-    private int InitialFontSize;
+    private float InitialFontSize;
     private string InitialFontName;
     private string InitialSkin;
     ComboBoxEdit cbFontSize;
@@ -34,22 +34,22 @@ public class PreferencesForm : Form
     public PreferencesForm(UltimateGridControl.UltimateGridControl gridControl)
     {
         ultimateGrid = gridControl;
-        // Font.Size is a float and the cast truncates it, so a 9.75pt grid font is stored as 9 and
-        // Cancel restores 9pt rather than 9.75pt.
+        // Font.Size is a float and the cast truncates it, so a 9.75pt grid font offers 9 in the
+        // size picker. Cancel restores the full 9.75pt kept in InitialFontSize.
         NewFontSize = (int)ultimateGrid.Font.Size;
         NewFontName = ultimateGrid.Font.Name;
         NewSkin = UserLookAndFeel.Default.SkinName;
 
         // Store initial values for cancel operation
-        InitialFontSize = NewFontSize;
+        InitialFontSize = ultimateGrid.Font.Size;
         InitialFontName = NewFontName;
         InitialSkin = NewSkin;
         
         // Initialize controls
-        InitializeControls(InitialFontSize, InitialFontName, InitialSkin);
+        InitializeControls(NewFontSize, InitialFontName, InitialSkin);
 
         // Set controls to show current preferences
-        cbFontSize.SelectedItem = ultimateGrid.Font.Size;
+        cbFontSize.SelectedItem = NewFontSize;
         cbFontName.SelectedItem = ultimateGrid.Font.Name;
         cbSkin.SelectedItem = UserLookAndFeel.Default.SkinName;
 
@@ -411,10 +411,10 @@ public class PreferencesForm : Form
             NewFontName = InitialFontName;
             // The New* properties are reset first, because the grid calls below read NewSkin.
             NewSkin = InitialSkin;
-            NewFontSize = InitialFontSize;
+            NewFontSize = (int)InitialFontSize;
 
             string oldFontName = InitialFontName;
-            int oldFontSize = InitialFontSize;
+            float oldFontSize = InitialFontSize;
 
             Font oldFont = new Font(oldFontName, oldFontSize);
             UIStyler.ApplyFontRecursive(this, oldFont);

@@ -18,12 +18,16 @@ namespace DevExpressGridCRUD
             InitializeComponent();
             originalHtml = initialHtml;
             // Navigation has to wait until the WebView2 core is ready. The continuation runs off
-            // the UI thread, so it marshals back with Invoke.
+            // the UI thread, so it marshals back with Invoke. A failed start is shown, as there is
+            // no core to navigate.
             webView21.EnsureCoreWebView2Async().ContinueWith(t =>
             {
                 this.Invoke((Action)(() =>
                 {
-                    webView21.CoreWebView2.NavigateToString(initialHtml);
+                    if (t.IsFaulted)
+                        MessageBox.Show("WebView2 failed to start: " + t.Exception.GetBaseException().Message);
+                    else
+                        webView21.CoreWebView2.NavigateToString(initialHtml);
                 }));
             });
         }

@@ -535,8 +535,9 @@ namespace DevExpressGridCRUD
                 await LoadDataAsync(filter, sort);
             };
             // Next and Previous reload with the current filter and sort, as Refresh does.
-            btnNext.Click += async (s, e) => { if (currentPage < totalPages - 1) currentPage++; await LoadDataAsync(GetCurrentFilter(), GetCurrentSort()); };
-            btnPrev.Click += async (s, e) => { if (currentPage > 0) currentPage--; await LoadDataAsync(GetCurrentFilter(), GetCurrentSort()); };
+            // The page does not move while a load runs, as that load would be skipped.
+            btnNext.Click += async (s, e) => { if (!isLoading && currentPage < totalPages - 1) currentPage++; await LoadDataAsync(GetCurrentFilter(), GetCurrentSort()); };
+            btnPrev.Click += async (s, e) => { if (!isLoading && currentPage > 0) currentPage--; await LoadDataAsync(GetCurrentFilter(), GetCurrentSort()); };
             btnExportExcel.Click += BtnExportExcel_Click;
             btnExportPDF.Click += BtnExportPDF_Click;
             panelBottom.Controls.AddRange(new Control[] { btnAdd, btnDelete, btnSave, btnRefresh, btnNext, btnPrev, btnExportExcel, btnExportPDF, lblPageInfo });
@@ -596,7 +597,6 @@ namespace DevExpressGridCRUD
                 if (result == DialogResult.Yes)
                 {
                     SaveData();
-                    return;
                 }
                 else if (result == DialogResult.No)
                 {
@@ -773,9 +773,11 @@ namespace DevExpressGridCRUD
         }
         private void AddNewRow()
         {
-            // The new row is added to the DataTable directly, so the grid's InitNewRow default
-            // values are not raised for it.
-            dataTable?.Rows.Add(dataTable.NewRow());
+            // The new row is added to the DataTable directly, so the InitNewRow handler is run by
+            // hand to apply the schema's default values.
+            if (dataTable == null) return;
+            dataTable.Rows.Add(dataTable.NewRow());
+            gridView1_InitNewRow(gridView1, new InitNewRowEventArgs(gridView1.GetRowHandle(dataTable.DefaultView.Count - 1)));
         }
         private void DeleteRow()
         {
@@ -843,8 +845,8 @@ namespace DevExpressGridCRUD
         /// </summary>
         private async Task LoadDataAsync(string filterCondition = "", string sortExpression = "")
         {
-            // This guard drops overlapping calls instead of queueing them. A skipped call leaves
-            // currentPage changed but the grid showing the old data.
+            // This guard drops overlapping calls instead of queueing them. A skipped sort or filter
+            // call leaves currentPage reset but the grid showing the old data.
             if (isLoading) return;
             isLoading = true;
 
@@ -947,7 +949,7 @@ namespace DevExpressGridCRUD
                             if (!string.IsNullOrEmpty(schema.Mask))
                             {
                                 var maskEdit = new RepositoryItemTextEdit();
-                                maskEdit.Mask.MaskType = DevExpress.XtraEditors.Mask.MaskType.RegEx;
+                                maskEdit.Mask.MaskType = Regex.IsMatch(schema.Mask, @"^[A-Za-z]\d*$") ? DevExpress.XtraEditors.Mask.MaskType.Numeric : DevExpress.XtraEditors.Mask.MaskType.Simple;
                                 maskEdit.Mask.EditMask = schema.Mask;
                                 schemaGridControl.RepositoryItems.Add(maskEdit); // Register repository item
                                 // A Mask replaces any editor set by AddCustomEditors on this
@@ -1007,7 +1009,7 @@ namespace DevExpressGridCRUD
                             if (!string.IsNullOrEmpty(schema.Mask))
                             {
                                 var maskEdit = new RepositoryItemTextEdit();
-                                maskEdit.Mask.MaskType = DevExpress.XtraEditors.Mask.MaskType.RegEx;
+                                maskEdit.Mask.MaskType = Regex.IsMatch(schema.Mask, @"^[A-Za-z]\d*$") ? DevExpress.XtraEditors.Mask.MaskType.Numeric : DevExpress.XtraEditors.Mask.MaskType.Simple;
                                 maskEdit.Mask.EditMask = schema.Mask;
                                 schemaGridControl.RepositoryItems.Add(maskEdit); // Register repository item
                                 column.ColumnEdit = maskEdit;
@@ -1100,9 +1102,8 @@ namespace DevExpressGridCRUD
                             column.ColumnEdit = lookupEdit;
 
                             column.FilterMode = ColumnFilterMode.Value;
-                            // This sets FieldName to Alias when it is non-null, even if it is
-                            // empty, which can unbind the column.
-                            column.FieldName = schema?.Alias ?? schema?.ColumnName;
+                            // An empty Alias falls back to ColumnName, so the column stays bound.
+                            column.FieldName = string.IsNullOrEmpty(schema?.Alias) ? schema?.ColumnName : schema.Alias;
                         }
                         break;
 

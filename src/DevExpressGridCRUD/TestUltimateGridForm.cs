@@ -169,10 +169,10 @@ namespace DevExpressGridCRUD
 
             // Form properties
             this.Text = "Test Ultimate Grid Control";
-            // Both resize handlers are attached after the window state is set. The Load handler
-            // lays out the button once the final size is known.
+            // The resize handler is attached after the window state is set. This runs inside the
+            // Load event, so the button is laid out here once the final size is known.
             this.WindowState = FormWindowState.Maximized;
-            this.Load += (s, e) => RepositionButton();
+            RepositionButton();
             this.Resize += (s, e) => RepositionButton();
         }
 
@@ -200,7 +200,7 @@ namespace DevExpressGridCRUD
             isLookupInProgress = true;
             try
             {
-                var lookupForm = new UltimateGridControl.LookUpEditForm
+                using var lookupForm = new UltimateGridControl.LookUpEditForm
                 {
                     Provider = cboSource.SelectedItem?.ToString()
                 };
@@ -278,6 +278,11 @@ namespace DevExpressGridCRUD
                     if (Convert.ToInt32(selectedId) > 0)
                     {
                         ultimateGrid.GridView.SetRowCellValue(e.RowHandle, e.ColumnFieldName, selectedId);
+
+                        // A row without a valid master key (new-item or unsaved row) has nothing to
+                        // link yet, so no link record is written for it.
+                        if (selectedPooltableId <= 0)
+                            return;
 
                         // The new status is recorded as a pair of master row key and chosen status
                         // id in the link table.

@@ -145,6 +145,7 @@ namespace UltimateGridControl
                 gridView1.Invalidate(); // trigger re-paint
             };
             pulseTimer.Start();
+            Disposed += (s, e) => pulseTimer.Dispose();
         }
 
         public event EventHandler<CellEditedEventArgs> AfterEdit;
@@ -1151,11 +1152,11 @@ namespace UltimateGridControl
                         return;
                     }
                 }
+                // Required and custom checks see the stored hex string.
+                value = e.Value?.ToString();
             }
             else
             {
-                // value stays null for Color columns, so required and custom checks see null for
-                // them.
                 value = e.Value?.ToString();
             }
 
@@ -3569,9 +3570,10 @@ namespace UltimateGridControl
             dataTable.Rows.Add(newRow);
             gridControl1.RefreshDataSource();
 
-            // The new row is last in the DataTable. GetRowHandle maps that data index to the grid
-            // handle, which can differ when the view has its own order.
-            int newRowHandle = gridView1.GetRowHandle(dataTable.Rows.Count - 1);
+            // The new row is last in the table's view, which leaves out deleted rows. GetRowHandle
+            // maps that data index to the grid handle, which can differ when the view has its own
+            // order.
+            int newRowHandle = gridView1.GetRowHandle(dataTable.DefaultView.Count - 1);
             gridView1_InitNewRow(gridView1, new InitNewRowEventArgs(newRowHandle));
 
             gridView1.FocusedRowHandle = newRowHandle;
@@ -3898,11 +3900,17 @@ namespace UltimateGridControl
                     }
 
                     var options = new DevExpress.XtraPrinting.XlsxExportOptions();
-                    gridView1.ExportToXlsx(saveFileDialog.FileName, options);
-
-                    foreach (var item in originalValues)
+                    try
                     {
-                        gridView1.SetRowCellValue(item.Key.Item1, item.Key.Item2, item.Value);
+                        gridView1.ExportToXlsx(saveFileDialog.FileName, options);
+                    }
+                    finally
+                    {
+                        // The originals come back even when the export fails.
+                        foreach (var item in originalValues)
+                        {
+                            gridView1.SetRowCellValue(item.Key.Item1, item.Key.Item2, item.Value);
+                        }
                     }
 
                     MessageBox.Show("Exported to Excel!", "Export", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -3979,11 +3987,17 @@ namespace UltimateGridControl
                     }
 
                     var options = new DevExpress.XtraPrinting.PdfExportOptions();
-                    gridView1.ExportToPdf(saveFileDialog.FileName, options);
-
-                    foreach (var item in originalValues)
+                    try
                     {
-                        gridView1.SetRowCellValue(item.Key.Item1, item.Key.Item2, item.Value);
+                        gridView1.ExportToPdf(saveFileDialog.FileName, options);
+                    }
+                    finally
+                    {
+                        // The originals come back even when the export fails.
+                        foreach (var item in originalValues)
+                        {
+                            gridView1.SetRowCellValue(item.Key.Item1, item.Key.Item2, item.Value);
+                        }
                     }
 
                     MessageBox.Show("Exported to PDF!", "Export", MessageBoxButtons.OK, MessageBoxIcon.Information);

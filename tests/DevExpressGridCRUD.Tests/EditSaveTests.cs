@@ -44,8 +44,11 @@ namespace DevExpressGridCRUD.Tests
                     int created = 0;
                     detail.RowCreated += (s, id) => created = id;
 
+                    detail.GridView.FocusedRowHandle = 0;
+                    Press(detail, "Delete");
                     Press(detail, "Add");
                     int handle = detail.GridView.FocusedRowHandle;
+                    Assert.True(handle >= 0);
                     Assert.Equal(masterKey.ToString(), detail.GridView.GetRowCellValue(handle, "phi_pooltable_id").ToString());
                     Ui.Pump(() => detail.GridView.ActiveEditor != null);
                     detail.GridView.CloseEditor();
@@ -203,6 +206,17 @@ namespace DevExpressGridCRUD.Tests
                 {
                     ClickCell(master, 0, "pol_color");
                     Ui.Pump(() => "#FF0000".Equals(master.GridView.GetRowCellValue(0, "pol_color")));
+
+                    // A colour column that may not be empty takes the picked colour too, and its editor closes.
+                    using (var host = new Form())
+                    {
+                        var grid = Ui.HostedGrid(host, "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + System.IO.Path.Combine(Ui.BaseDir, "goldenbase.mdb") + ";");
+                        grid.AddColumn("pol_id", "pol_id", "Number", null, false, true);
+                        grid.AddColumn("pol_color", "pol_color", "Color", allowNullValue: false);
+                        Ui.Run(() => grid.ConnectAndLoadAsync(grid.ConnectionString, "pooltable", "pol_id"));
+                        ClickCell(grid, 0, "pol_color");
+                        Ui.Pump(() => "#FF0000".Equals(grid.GridView.GetRowCellValue(0, "pol_color")) && grid.GridView.ActiveEditor == null);
+                    }
                 }
             }
         }
@@ -226,6 +240,14 @@ namespace DevExpressGridCRUD.Tests
                     Ui.Pump(() => Ui.Query("goldenbase.mdb", $"SELECT 1 FROM Lookup_pooltable_status WHERE LPS_POOLTABLE_ID = {key} AND LPS_STATUS_ID = 5").Count == 1
                         && master.GridView.GetRowCellDisplayText(0, "pol_sector2") == "Αρνητικό");
                     Assert.Equal("5", master.GridView.GetRowCellValue(0, "pol_sector2").ToString());
+
+                    // A new row has no key yet, so the status goes into its cell and no link is written.
+                    Press(master, "Add");
+                    int handle = master.GridView.FocusedRowHandle;
+                    master.GridView.CloseEditor();
+                    ClickCell(master, handle, "pol_sector2");
+                    Ui.Pump(() => "5".Equals(master.GridView.GetRowCellValue(handle, "pol_sector2")?.ToString()));
+                    Assert.Empty(Ui.Query("goldenbase.mdb", "SELECT 1 FROM Lookup_pooltable_status WHERE LPS_POOLTABLE_ID <= 0"));
                 }
             }
         }

@@ -58,6 +58,12 @@ namespace DevExpressGridCRUD.Tests
                         Assert.Contains(new string('●', password.Length), text);
                         Assert.DoesNotContain(password, text);
                     }
+
+                    // An export that fails on a file in use leaves the passwords in the grid.
+                    using (new FileStream(xlsx, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                    using (Ui.AnswerFileDialogs(xlsx))
+                        Assert.ThrowsAny<IOException>(() => EditSaveTests.Press(master, "Export to Excel"));
+                    Assert.Equal(password, master.GridView.GetRowCellValue(0, "pol_password"));
                 }
             }
         }
@@ -111,6 +117,13 @@ namespace DevExpressGridCRUD.Tests
                 {
                     Assert.Equal(12, (int)master.GridView.Appearance.Row.Font.Size);
                     Assert.Equal("Ocean", UserLookAndFeel.Default.ActiveSkinName);
+
+                    // Cancel restores a fractional font size in full.
+                    master.Font = new Font(master.Font.Name, 9.75f);
+                    using (Ui.WhenShown<PreferencesForm>(dialog => Ui.Call(Ui.Find<SimpleButton>(dialog).First(b => b.Text == "Cancel"), "OnClick", EventArgs.Empty)))
+                        EditSaveTests.Press(master, "Preferences");
+                    Assert.Equal(9.75f, master.Font.Size);
+                    Assert.Equal(9.75f, master.GridView.Appearance.Row.Font.Size);
                 }
             }
         }

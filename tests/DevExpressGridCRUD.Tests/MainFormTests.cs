@@ -133,12 +133,14 @@ namespace DevExpressGridCRUD.Tests
         [Fact]
         public void HeaderSortStaysThroughTheFilterRow()
         {
-            using (new MessageBoxes())
+            using (var boxes = new MessageBoxes("Yes"))
             {
                 var (form, view) = ConnectAndLoad();
                 using (form)
                 {
                     var mobiles = Ui.Query("goldenbase.mdf", "SELECT pol_mobile FROM pooltable WHERE pol_mobile LIKE '69%' ORDER BY pol_mobile DESC").Select(r => r[0].ToString());
+                    // The first header click saves a pending edit, then sorts as well.
+                    view.SetRowCellValue(0, "pol_comments", "Πριν την ταξινόμηση");
                     for (int click = 0; click < 2; click++)
                     {
                         Ui.Call(form, "HandleColumnSorting", view.Columns["pol_mobile"]);
@@ -147,6 +149,7 @@ namespace DevExpressGridCRUD.Tests
                     SearchSortPageTests.FilterAndEnter(view, "pol_mobile", "69");
                     Ui.Pump(() => PageLabel(form) == $"Page 1 of 1 (Records: {mobiles.Count()})");
                     Assert.Equal(string.Join(",", mobiles), string.Join(",", Enumerable.Range(0, view.RowCount).Select(i => view.GetRowCellValue(i, "pol_mobile"))));
+                    Assert.Equal(new[] { "You have unsaved changes. Do you want to save them before sorting?", "Changes saved!" }, boxes.Texts);
                 }
             }
         }

@@ -265,11 +265,11 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         public bool IsFilterRow(int rowHandle) => rowHandle == GridControl.AutoFilterRowHandle;
 
-        /// <summary>The handle of the data source's row at listIndex (the last row for an index past the end).</summary>
+        /// <summary>The handle of the data source's row at listIndex.</summary>
         public int GetRowHandle(int listIndex)
         {
             if (list == null || list.Count == 0) return GridControl.InvalidRowHandle;
-            int handle = rowIndexes.IndexOf(Math.Min(listIndex, list.Count - 1));
+            int handle = rowIndexes.IndexOf(listIndex);
             return handle >= 0 ? handle : GridControl.InvalidRowHandle;
         }
 
