@@ -213,6 +213,7 @@ namespace DevExpressGridCRUD.Tests
                         var grid = Ui.HostedGrid(host, "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + System.IO.Path.Combine(Ui.BaseDir, "goldenbase.mdb") + ";");
                         grid.AddColumn("pol_id", "pol_id", "Number", null, false, true);
                         grid.AddColumn("pol_color", "pol_color", "Color", allowNullValue: false);
+                        grid.LoginUserId = 1;
                         Ui.Run(() => grid.ConnectAndLoadAsync(grid.ConnectionString, "pooltable", "pol_id"));
                         ClickCell(grid, 0, "pol_color");
                         Ui.Pump(() => "#FF0000".Equals(grid.GridView.GetRowCellValue(0, "pol_color")) && grid.GridView.ActiveEditor == null);
