@@ -1417,7 +1417,7 @@ namespace UltimateGridControl
 
             btnPrev.Click += async (s, e) =>
             {
-                if (currentPage > 0)
+                if (!isLoading && currentPage > 0)
                     currentPage--;
 
                 string filter = GetCurrentFilter();
@@ -1476,8 +1476,9 @@ namespace UltimateGridControl
 
             btnNext.Click += async (s, e) =>
             {
-                // Next does nothing on the last page; currentPage stays below totalPages.
-                if (currentPage + 1 < totalPages)
+                // Next does nothing on the last page or while a load runs; currentPage stays below
+                // totalPages.
+                if (!isLoading && currentPage + 1 < totalPages)
                 {
                     currentPage++;
 
@@ -2272,8 +2273,8 @@ namespace UltimateGridControl
         private async Task LoadDataAsync(string filter = "", string sort = "")
         {
             // Re-entrancy guard. A second load started while one is awaiting the database is
-            // dropped, not queued, so its filter or page change is lost. The flag is cleared in
-            // finally.
+            // dropped, not queued, so its filter change is lost; Next and Previous keep the page
+            // while a load runs. The flag is cleared in finally.
             if (isLoading)
             {
                 Console.WriteLine("Already loading — skipping.");
