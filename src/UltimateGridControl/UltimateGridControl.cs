@@ -1152,13 +1152,10 @@ namespace UltimateGridControl
                         return;
                     }
                 }
-                // Required and custom checks see the stored hex string.
-                value = e.Value?.ToString();
             }
-            else
-            {
-                value = e.Value?.ToString();
-            }
+
+            // Required and custom checks see the stored text, a Color column's hex string included.
+            value = e.Value?.ToString();
 
             if (!schema.AllowNullValue && string.IsNullOrWhiteSpace(value))
             {

@@ -210,7 +210,7 @@ namespace DevExpressGridCRUD.Tests
                     // A colour column that may not be empty takes the picked colour too, and its editor closes.
                     using (var host = new Form())
                     {
-                        var grid = Ui.HostedGrid(host, "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + System.IO.Path.Combine(Ui.BaseDir, "goldenbase.mdb") + ";");
+                        var grid = Ui.HostedGrid(host, Ui.AccessConnection);
                         grid.AddColumn("pol_id", "pol_id", "Number", null, false, true);
                         grid.AddColumn("pol_color", "pol_color", "Color", allowNullValue: false);
                         grid.LoginUserId = 1;

@@ -135,7 +135,7 @@ namespace DevExpressGridCRUD.Tests
             using (var form = new Form())
             {
                 Ui.Show(form);
-                string connection = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + Path.Combine(Ui.BaseDir, "goldenbase.mdb") + ";";
+                string connection = Ui.AccessConnection;
                 UIStyler.ApplyFontAndSkinFromUserSettings(connection, 1);
                 Ui.Query("goldenbase.mdb", "UPDATE users SET u_font = NULL, u_font_name = NULL, u_skin = NULL WHERE u_id = 1");
                 UIStyler.ApplyFontAndSkinFromUserSettings(connection, 1);

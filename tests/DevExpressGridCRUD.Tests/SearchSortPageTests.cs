@@ -24,7 +24,7 @@ namespace DevExpressGridCRUD.Tests
         /// <summary>A shown grid over poolstatus of the Access file, with its Bit column.</summary>
         internal static Grid StatusGrid(Form host)
         {
-            var grid = Ui.HostedGrid(host, "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + System.IO.Path.Combine(Ui.BaseDir, "goldenbase.mdb") + ";");
+            var grid = Ui.HostedGrid(host, Ui.AccessConnection);
             grid.AddColumn("pos_id", "pos_id", "Number", null, false, true);
             grid.AddColumn("pos_name", "pos_name", "Text");
             grid.AddColumn("pos_show_positive", "pos_show_positive", "Bit");
