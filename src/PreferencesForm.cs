@@ -207,8 +207,8 @@ public class PreferencesForm : Form
             string selectedFontName = cbFontName.Text;
             // float.Parse uses the current culture. Because the items are whole numbers, any
             // culture can parse them.
-            float newFontSize = float.Parse(cbFontSize.Text);
-            Font newFont = new Font(selectedFontName, newFontSize);
+            float selectedFontSize = float.Parse(cbFontSize.Text);
+            Font newFont = new Font(selectedFontName, selectedFontSize);
 
             UIStyler.ApplyFontRecursive(this, newFont);
 
@@ -264,8 +264,8 @@ public class PreferencesForm : Form
         try
         {
             string selectedFontName = cbFontName.Text;
-            float newFontSize = float.Parse(cbFontSize.Text);
-            Font newFont = new Font(selectedFontName, newFontSize);
+            float selectedFontSize = float.Parse(cbFontSize.Text);
+            Font newFont = new Font(selectedFontName, selectedFontSize);
 
             UIStyler.ApplyFontRecursive(this, newFont);
 

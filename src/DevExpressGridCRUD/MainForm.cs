@@ -609,17 +609,17 @@ namespace DevExpressGridCRUD
             }
 
             // Sorting logic
-            string currentColumn = column.FieldName;
+            string fieldName = column.FieldName;
             // The whole field name before the direction is compared, so "pos" does not count as
             // sorted against "pos_id ASC". It throws if sortColumn is null.
-            bool isCurrentSorted = sortColumn.Split(' ')[0] == currentColumn;
+            bool isCurrentSorted = sortColumn.Split(' ')[0] == fieldName;
             bool isDescending = sortColumn.Contains("DESC");
 
             // Clicking a new column sorts ascending. Clicking the current column flips between ASC
             // and DESC.
             sortColumn = !isCurrentSorted
-                ? $"{currentColumn} ASC"
-                : isDescending ? $"{currentColumn} ASC" : $"{currentColumn} DESC";
+                ? $"{fieldName} ASC"
+                : isDescending ? $"{fieldName} ASC" : $"{fieldName} DESC";
 
 
             currentPage = 0;
@@ -730,19 +730,19 @@ namespace DevExpressGridCRUD
             {
                 if (editorMappings.ContainsKey(e.Column.FieldName))
                 {
-                    var editor = editorMappings[e.Column.FieldName];
-                    if (editor.Item1 == "Lookup")
+                    var mapping = editorMappings[e.Column.FieldName];
+                    if (mapping.Item1 == "Lookup")
                     {
-                        var result = LoadLookupFromSQL(editor.Item2);
+                        var result = LoadLookupFromSQL(mapping.Item2);
                         if (result != null)
                         {
-                            var lookUpTable = result.Item1;
+                            var lookupTable = result.Item1;
                             var valueMember = result.Item2;
                             var displayMember = result.Item3;
 
                             var repo = new RepositoryItemLookUpEdit
                             {
-                                DataSource = lookUpTable,
+                                DataSource = lookupTable,
                                 DisplayMember = displayMember,
                                 ValueMember = valueMember,
                                 NullText = "[Select]",
@@ -754,9 +754,9 @@ namespace DevExpressGridCRUD
                             e.RepositoryItem = repo;
                         }
                     }
-                    else if (editor.Item1 == "ComboBox")
+                    else if (mapping.Item1 == "ComboBox")
                     {
-                        DataTable lookupTable = CreateLookupTable(editor.Item2);
+                        DataTable lookupTable = CreateLookupTable(mapping.Item2);
                         var repo = new RepositoryItemLookUpEdit
                         {
                             DataSource = lookupTable,

@@ -578,11 +578,11 @@ namespace UltimateGridControl
         /// </summary>
         private bool IsTextClipped(GridHitInfo hitInfo, string text)
         {
-            var view = gridView1.GetViewInfo() as GridViewInfo;
-            if (view == null || hitInfo.Column == null)
+            var viewInfo = gridView1.GetViewInfo() as GridViewInfo;
+            if (viewInfo == null || hitInfo.Column == null)
                 return false;
 
-            GridCellInfo cell = view.GetGridCellInfo(hitInfo.RowHandle, hitInfo.Column);
+            GridCellInfo cell = viewInfo.GetGridCellInfo(hitInfo.RowHandle, hitInfo.Column);
             if (cell == null || cell.Bounds.Width <= 0)
                 return false;
 
@@ -614,8 +614,8 @@ namespace UltimateGridControl
         {
             if (!isDraggingFreezeLine) return;
 
-            var view = gridView1.GetViewInfo() as GridViewInfo;
-            if (view == null) return;
+            var viewInfo = gridView1.GetViewInfo() as GridViewInfo;
+            if (viewInfo == null) return;
 
             Point gridPoint = gridControl1.PointToClient(Control.MousePosition);
             int newLeft = 0;
@@ -623,7 +623,7 @@ namespace UltimateGridControl
 
             foreach (GridColumn col in gridView1.VisibleColumns)
             {
-                var colInfo = view.ColumnsInfo[col];
+                var colInfo = viewInfo.ColumnsInfo[col];
                 if (colInfo == null) continue;
 
                 Rectangle bounds = colInfo.Bounds;
@@ -659,8 +659,8 @@ namespace UltimateGridControl
             // Capture must be released or the next MouseDown is not seen as a new drag.
             freezeLine.Capture = false;  // 🔑 Release mouse capture so new drag works!
 
-            var view = gridView1.GetViewInfo() as GridViewInfo;
-            if (view == null) return;
+            var viewInfo = gridView1.GetViewInfo() as GridViewInfo;
+            if (viewInfo == null) return;
 
             Point gridPoint = gridControl1.PointToClient(Control.MousePosition);
 
@@ -669,7 +669,7 @@ namespace UltimateGridControl
             // 1️⃣ Check if dropped over a column
             foreach (GridColumn col in gridView1.VisibleColumns)
             {
-                var colInfo = view.ColumnsInfo[col];
+                var colInfo = viewInfo.ColumnsInfo[col];
                 if (colInfo != null && colInfo.Bounds.Contains(gridPoint))
                 {
                     targetCol = col;
@@ -744,18 +744,18 @@ namespace UltimateGridControl
         /// </summary>
         private void FreezeColumnsLeftOf(GridColumn targetColumn)
         {
-            bool freeze = false;
+            bool pastTarget = false;
 
             var visibleColumns = gridView1.VisibleColumns.ToList();
 
             foreach (GridColumn col in visibleColumns)
             {
-                if (!freeze)
+                if (!pastTarget)
                 {
                     col.Fixed = FixedStyle.Left;
 
                     if (col == targetColumn)
-                        freeze = true;
+                        pastTarget = true;
                 }
                 else
                 {
@@ -773,13 +773,13 @@ namespace UltimateGridControl
         private void PositionFreezeLine()
         {
             int newLeft = 0;
-            var view = gridView1.GetViewInfo() as GridViewInfo;
+            var viewInfo = gridView1.GetViewInfo() as GridViewInfo;
 
             foreach (GridColumn col in gridView1.VisibleColumns)
             {
                 if (col.Fixed == FixedStyle.Left)
                 {
-                    var colInfo = view?.ColumnsInfo[col];
+                    var colInfo = viewInfo?.ColumnsInfo[col];
                     if (colInfo != null)
                     {
                         newLeft = colInfo.Bounds.Right;
@@ -3162,10 +3162,10 @@ namespace UltimateGridControl
             var view = sender as DevExpress.XtraGrid.Views.Grid.GridView;
             foreach (var schema in schemaDefinitionList)
             {
-                string colAlias = schema.Alias ?? schema.ColumnName;
+                string fieldName = schema.Alias ?? schema.ColumnName;
                 if (schema.NewRecordValue != null)
                 {
-                    view.SetRowCellValue(e.RowHandle, colAlias, schema.NewRecordValue);
+                    view.SetRowCellValue(e.RowHandle, fieldName, schema.NewRecordValue);
                 }
             }
         }
