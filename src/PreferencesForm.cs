@@ -413,10 +413,7 @@ public class PreferencesForm : Form
             NewSkin = InitialSkin;
             NewFontSize = (int)InitialFontSize;
 
-            string oldFontName = InitialFontName;
-            float oldFontSize = InitialFontSize;
-
-            Font oldFont = new Font(oldFontName, oldFontSize);
+            Font oldFont = new Font(InitialFontName, InitialFontSize);
             UIStyler.ApplyFontRecursive(this, oldFont);
             
             var openForms = Application.OpenForms.Cast<Form>().ToList();

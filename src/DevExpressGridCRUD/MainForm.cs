@@ -123,9 +123,7 @@ namespace DevExpressGridCRUD
             }
 
             // No ORDER BY is added here. The sort comes only from txtOrderBy or the grid headers.
-            string sql = $"SELECT {string.Join(", ", selectList)} FROM {txtTableName.Text}";
-
-            return sql;
+            return $"SELECT {string.Join(", ", selectList)} FROM {txtTableName.Text}";
         }
 
         private void InitializePanels()
@@ -530,9 +528,7 @@ namespace DevExpressGridCRUD
                 }
                 currentPage = 0;
                 SaveFilterRowValues();
-                string filter = GetCurrentFilter();
-                string sort = GetCurrentSort();
-                await LoadDataAsync(filter, sort);
+                await LoadDataAsync(GetCurrentFilter(), GetCurrentSort());
             };
             // Next and Previous reload with the current filter and sort, as Refresh does.
             // The page does not move while a load runs, as that load would be skipped.

@@ -275,7 +275,7 @@ namespace DevExpressGridCRUD
                     int selectedId = lookupForm.SelectedId;
                     // A selected id of zero or less counts as no selection. Nothing is written to
                     // the grid or the link table in that case.
-                    if (Convert.ToInt32(selectedId) > 0)
+                    if (selectedId > 0)
                     {
                         ultimateGrid.GridView.SetRowCellValue(e.RowHandle, e.ColumnFieldName, selectedId);
 

@@ -538,8 +538,6 @@ namespace UltimateGridControl
 
         private void EditSelectedRow()
         {
-            int handle = gridView1.FocusedRowHandle;
-
             var firstEditable = gridView1.VisibleColumns
                 .FirstOrDefault(c => !c.OptionsColumn.ReadOnly);
 
@@ -560,7 +558,7 @@ namespace UltimateGridControl
                 if (!col.Visible) continue;
 
                 var value = gridView1.GetRowCellDisplayText(handle, col);
-                if (string.IsNullOrWhiteSpace(value?.ToString())) continue;
+                if (string.IsNullOrWhiteSpace(value)) continue;
 
                 fields.Add($"{col.Caption}: {value}");
             }
@@ -2262,8 +2260,7 @@ namespace UltimateGridControl
 
                 // The :00 format pads to two digits, so 3 becomes 03 and the string sorts and
                 // compares as ISO text.
-                string formatted = $"'{year}-{month:00}-{day:00}'";
-                return formatted;
+                return $"'{year}-{month:00}-{day:00}'";
             }));
         }
 
@@ -3484,7 +3481,7 @@ namespace UltimateGridControl
                         if (!string.IsNullOrEmpty(orderByClause))
                             sql += " " + orderByClause;
 
-                        var lookupResult = LoadLookupFromSQL(sql, parentValue);
+                        LoadLookupFromSQL(sql, parentValue);
                     }
                 }
 
@@ -3757,7 +3754,7 @@ namespace UltimateGridControl
                             // With FirstReturnedRecord that value is copied into the row's key
                             // column as part of the update. The alias must equal idColumn for the
                             // mapping to land.
-                            var insertCmd = (SqlCommand)cb.GetInsertCommand().Clone();
+                            var insertCmd = cb.GetInsertCommand().Clone();
                             insertCmd.CommandText += $"; SELECT CAST(SCOPE_IDENTITY() AS INT) AS {idColumn}";
                             insertCmd.UpdatedRowSource = UpdateRowSource.FirstReturnedRecord;
 
