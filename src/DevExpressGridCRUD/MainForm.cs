@@ -24,7 +24,6 @@ using System.Text.RegularExpressions;
 using static DevExpressGridCRUD.MainForm;
 using DevExpress.Utils.Menu;
 using DevExpress.XtraPrinting;
-using DevExpress.Utils;
 using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 namespace DevExpressGridCRUD
 {

@@ -466,7 +466,7 @@ namespace DevExpressGridCRUD
                     ultimateGrid.blnAllowSearch = true; // For allow Search Row
                     ultimateGrid.blnAllowDelete = true; // For delete enabling purposes
                     ultimateGrid.blnAllowEdit = true; // For edit purposes - can view only when disabled
-                    ultimateGrid.LoginUserId = LoginUserId; // Example user ID - nessessary for grid auditing purposes
+                    ultimateGrid.LoginUserId = LoginUserId; // Example user ID - necessary for grid auditing purposes
 
 
                     // Example: Always define columns before setting any visibility flags!

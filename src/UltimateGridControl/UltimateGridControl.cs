@@ -664,7 +664,7 @@ namespace UltimateGridControl
 
             GridColumn targetCol = null;
 
-            // 1️⃣ Check if dropped over a column
+            // Check if dropped over a column
             foreach (GridColumn col in gridView1.VisibleColumns)
             {
                 var colInfo = viewInfo.ColumnsInfo[col];
@@ -3855,7 +3855,7 @@ namespace UltimateGridControl
             gridView1.CloseEditor();
             gridView1.UpdateCurrentRow();
 
-            // Step 1: Check unsaved changes
+            // Check unsaved changes
             if (!PromptToSaveChanges()) return;
 
             using (SaveFileDialog saveFileDialog = new SaveFileDialog())
@@ -3948,7 +3948,7 @@ namespace UltimateGridControl
             gridView1.CloseEditor();
             gridView1.UpdateCurrentRow();
 
-            // Step 1: Check unsaved changes
+            // Check unsaved changes
             if (!PromptToSaveChanges()) return;
             using (SaveFileDialog saveFileDialog = new SaveFileDialog())
             {
