@@ -73,11 +73,6 @@ namespace Microsoft.Web.WebView2.Core
         /// <summary>Loads the markup into the editable text box.</summary>
         public void NavigateToString(string htmlContent)
         {
-            if (box.InvokeRequired)
-            {
-                box.Invoke(new Action(() => NavigateToString(htmlContent)));
-                return;
-            }
             htmlContent = htmlContent ?? "";
             unixLines = !htmlContent.Contains("\r\n");
             box.Text = htmlContent.Replace("\r\n", "\n").Replace("\n", Environment.NewLine);
@@ -86,7 +81,7 @@ namespace Microsoft.Web.WebView2.Core
         /// <summary>The JSON string of the current markup (the only script src/ runs asks for the document's HTML).</summary>
         public Task<string> ExecuteScriptAsync(string javaScript)
         {
-            string markup = box.InvokeRequired ? (string)box.Invoke(new Func<string>(() => box.Text)) : box.Text;
+            string markup = box.Text;
             if (unixLines) markup = markup.Replace("\r\n", "\n");
             return Task.FromResult(JsonSerializer.Serialize(markup));
         }

@@ -6,20 +6,10 @@ using DevExpress.Utils;
 namespace DevExpress.XtraGrid.Views.Grid
 {
     /// <summary>Options whose change re-lays the view out.</summary>
-    public abstract class ViewOptionsBase
+    public class GridOptionsView
     {
         internal Action Changed;
 
-        protected void Set<T>(ref T field, T value)
-        {
-            if (EqualityComparer<T>.Default.Equals(field, value)) return;
-            field = value;
-            Changed?.Invoke();
-        }
-    }
-
-    public class GridOptionsView : ViewOptionsBase
-    {
         private NewItemRowPosition newItemRowPosition;
         private bool showAutoFilterRow;
         private bool columnAutoWidth = true;
@@ -34,6 +24,13 @@ namespace DevExpress.XtraGrid.Views.Grid
         public bool RowAutoHeight { get; set; }
         public bool EnableAppearanceEvenRow { get; set; }
         public bool EnableAppearanceOddRow { get; set; }
+
+        private void Set<T>(ref T field, T value)
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value)) return;
+            field = value;
+            Changed?.Invoke();
+        }
     }
 
     public class GridOptionsBehavior
